@@ -73,7 +73,7 @@ public class JoinFriendGameMenuController : MenuController {
 			WebObjectFetchRequest req = WebObjects.Instance.FetchObjects(new List<WebObjectFilter> { onlineGameFilter }, Dir.acco.ActiveSession, null, null);
             // Polls the request instead of blocking, so the UI stays responsive while the fetch is
             // pending.
-            while (req.Result == ElriNex.WebApiRequest.RequestResult.Pending)
+            while (req.Result == ElriNex.WebApiRequest.RequestResult.Undetermined)
                 yield return new WaitForSeconds(0.1f);
                
 			if (req.Result == ElriNex.WebApiRequest.RequestResult.Ok)

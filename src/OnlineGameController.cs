@@ -1297,7 +1297,7 @@ public class OnlineGameController : GameController
             filter.objectTypes.Add(ServerWebObject.ObjectType);
             WebObjectFetchRequest serverFetch = WebObjects.Instance.FetchObjects(filter, Dir.acco.ActiveSession);
 
-            while (serverFetch.Result == WebApiRequest.RequestResult.NoResult) {
+            while (serverFetch.Result == WebApiRequest.RequestResult.Undetermined) {
                 yield return new WaitForSeconds(0.1f);
             }
 
@@ -1500,7 +1500,7 @@ public class OnlineGameController : GameController
                 requestInfo = WebObjects.Instance.UpdateObject(gameInfo, Dir.acco.ActiveSession);
             }
 
-            while (requestInfo.Result == WebApiRequest.RequestResult.NoResult) {
+            while (requestInfo.Result == WebApiRequest.RequestResult.Undetermined) {
                 yield return new WaitForSeconds(0.1f);
             }
 
@@ -1542,7 +1542,7 @@ public class OnlineGameController : GameController
             gameInfo.ValidTo = DateTime.Now.AddSeconds(3);
             WebObjectRequest requestInfo = WebObjects.Instance.UpdateObject(gameInfo, Dir.acco.ActiveSession);
 
-            while (requestInfo.Result == WebApiRequest.RequestResult.NoResult) {
+            while (requestInfo.Result == WebApiRequest.RequestResult.Undetermined) {
                 yield return new WaitForSeconds(0.1f);
             }
 

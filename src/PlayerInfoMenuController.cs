@@ -72,7 +72,7 @@ public class PlayerInfoMenuController : MenuController
                 else
                     yield return new WaitForSeconds(1f);
             }
-            else if (areq.Result == WebApiRequest.RequestResult.None)
+            else if (areq.Result == WebApiRequest.RequestResult.Undetermined)
                 yield return new WaitForSeconds(0.1f);
             else if (areq.Result == WebApiRequest.RequestResult.RequestError)
             {
@@ -121,7 +121,7 @@ public class PlayerInfoMenuController : MenuController
                 areq = WebScores.Instance.GetScores(new List<WebScoresFilter> { sf });
                 yield return new WaitForSeconds(0.1f);
             }
-            else if (areq.Result == WebApiRequest.RequestResult.None)
+            else if (areq.Result == WebApiRequest.RequestResult.Undetermined)
                 yield return new WaitForSeconds(0.1f);
             else if (areq.Result == WebApiRequest.RequestResult.RequestError)
             {

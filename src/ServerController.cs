@@ -914,7 +914,7 @@ public class ServerController : Singleton<ServerController> {
 					ElriNex.LoginRequest loginRequest = ElriNex.WebAccounts.Instance.Login(
 						Dir.acco, Dir.acco.effectiveCredentials[0], null, null
 					);
-					while (loginRequest.Result == ElriNex.WebApiRequest.RequestResult.Undefined) {
+					while (loginRequest.Result == ElriNex.WebApiRequest.RequestResult.Undetermined) {
 						yield return new WaitForSeconds(0.25f);
 					}
 					if (loginRequest.Result == ElriNex.WebApiRequest.RequestResult.ServerError
@@ -931,7 +931,7 @@ public class ServerController : Singleton<ServerController> {
 				ElriNex.AccountCreateRequest createRequest = ElriNex.WebAccounts.Instance.CreateAccount(
 					Dir.acco, ElriNex.SecretKeyCredential.Randomized, null, null
 				);
-				while (createRequest.Result == ElriNex.WebApiRequest.RequestResult.Undefined) {
+				while (createRequest.Result == ElriNex.WebApiRequest.RequestResult.Undetermined) {
 					yield return new WaitForSeconds(0.25f);
 				}
 				if (createRequest.Result == ElriNex.WebApiRequest.RequestResult.Ok) {
@@ -970,7 +970,7 @@ public class ServerController : Singleton<ServerController> {
 				ElriNex.WebObjectCreateRequest objectCreateRequest = ElriNex.WebObjects.Instance.CreateObject(
 					ourInfo, Dir.acco.session, null, null
 				);
-				while (objectCreateRequest.Result == ElriNex.WebApiRequest.RequestResult.Undefined) {
+				while (objectCreateRequest.Result == ElriNex.WebApiRequest.RequestResult.Undetermined) {
 					#pragma warning disable
 					yield return new WaitForSeconds(0.25f);
 					#pragma warning restore
@@ -1005,7 +1005,7 @@ public class ServerController : Singleton<ServerController> {
 				ElriNex.WebObjectUpdateRequest objectUpdateRequest = ElriNex.WebObjects.Instance.UpdateObject(
 					ourInfo, Dir.acco.session, null, null
 				);
-				while (objectUpdateRequest.Result == ElriNex.WebApiRequest.RequestResult.Undefined) {
+				while (objectUpdateRequest.Result == ElriNex.WebApiRequest.RequestResult.Undetermined) {
 					#pragma warning disable
 					yield return new WaitForSeconds(0.25f);
 					#pragma warning restore

@@ -150,7 +150,7 @@ namespace ElriNex
                 SyncState.CopyIds(ServerAccount);
                 WebAccountCoreChanges changes = SyncState.ChangesTo(ServerAccount);
 
-                if(!changes.IsEmpty())
+                if(changes != null)
                 {
                     if (LocalAccount.CombineServerState(ServerAccount))
                     {

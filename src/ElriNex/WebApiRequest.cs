@@ -182,8 +182,7 @@ namespace ElriNex {
         }
         yield break;
       }
-      // A successful parse leaves Result unchanged; callers set Ok.
-      yield break;
+      Result = RequestResult.Ok;
     }
 
     protected bool ParseServerTime(string timeStr, out DateTime dt) {

@@ -1,0 +1,75 @@
+using System;
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using ElriNex;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    /// <summary>A fresh engine with the web-service stand-in on loopback and a scene holding the ElriNex APIs.</summary>
+    public class WebServiceScene : IDisposable
+    {
+        public const string AppKey = "test-app-key";
+        public readonly WebService.WebService Service;
+        public readonly WebAccounts Accounts;
+        public readonly WebObjects Objects;
+        public readonly WebScores Scores;
+        public readonly string EndPoint;
+
+        public WebServiceScene()
+        {
+            EngineLoop.Reset();
+            int port = FreePort();
+            EndPoint = "http://127.0.0.1:" + port + "/";
+            Service = new WebService.WebService(port, AppKey);
+            Service.Start();
+            var go = new GameObject("Api");
+            Accounts = Configure(go.AddComponent<WebAccounts>());
+            Objects = Configure(go.AddComponent<WebObjects>());
+            Scores = Configure(go.AddComponent<WebScores>());
+        }
+
+        public static int FreePort()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        T Configure<T>(T api) where T : WebApi
+        {
+            api.serverEndPoint = EndPoint;
+            api.appKey = AppKey;
+            api.appId = "javelin";
+            api.appVersion = "1.0.0";
+            return api;
+        }
+
+        /// <summary>Steps frames until the request has an answer.</summary>
+        public static T Run<T>(T request) where T : WebApiRequest
+        {
+            Until(() => request.Result != WebApiRequest.RequestResult.Undetermined);
+            return request;
+        }
+
+        public static void Until(Func<bool> done, double seconds = 20)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!done())
+            {
+                if (clock.Elapsed.TotalSeconds > seconds) throw new TimeoutException();
+                EngineLoop.Step(0.02f);
+                Thread.Sleep(1);
+            }
+        }
+
+        public void Dispose() => Service.Stop();
+    }
+}
