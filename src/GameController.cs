@@ -86,7 +86,7 @@ public abstract class GameController : UnityEngine.MonoBehaviour
 					Dir.acco.LastIncentiveOfferTime = UnityEngine.Time.realtimeSinceStartup;
 					var availableEquipment = Dir.gm.AvailableIncentiveEquipment;
 					if (availableEquipment.Count > 0) {
-						return ElriNex.Collections.RandomSelect<JavelinEquipment>(availableEquipment);
+						return ElriNex.ICollectionExtensions.RandomSelect<JavelinEquipment>(availableEquipment);
 					}
 				}
 			}

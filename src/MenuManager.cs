@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using GameAnalyticsSDK;
-using Messages;
 using ElriNex;
 using TMPro;
 using UnityEngine;
@@ -194,7 +193,7 @@ public class MenuManager : Singleton<MenuManager> {
 	public MenuController playerInfoMenu = null;
 
 	// Connecting menu
-	public ConnectingMenuController connectingMenuPrefab;
+	public OnlineAbortMenuController connectingMenuPrefab;
 	[HideInInspector]
 	public MenuController connectingMenu = null;
 

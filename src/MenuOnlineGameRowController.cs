@@ -1,4 +1,5 @@
 using UnityEngine;
+using ElriNex;
 using UnityEngine.UI;
 
 /// <summary>
@@ -35,7 +36,7 @@ public class MenuOnlineGameRowController : MonoBehaviour {
 				return;
 			}
 			_entry = value;
-			countryFlag.sprite = Dir.flags.GetCountryFlagSprite(value.OrganizerCountry);
+			countryFlag.sprite = PhocaFlags.GetCountryFlagSprite(value.OrganizerCountry);
 			nameText.text = value.OrganizerName;
 			buyInText.text = value.BuyIn.ToString();
 			// The ad option is offered only for games whose buy-in is exactly 200 and only while a

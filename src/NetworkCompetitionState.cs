@@ -155,7 +155,7 @@ public partial class NetworkCompetitionState : NetworkBehaviour {
 		if (ServerController.Exists) {
 		} else {
 			// Apply initial states if we got them before we were started
-			if(turnState.throwPhase != ThrowPhase.NotStarted) {
+			if(turnState.throwPhase != ThrowPhase.Undefined) {
 				OnTurnStateChanged(turnState);
 			}
 			if(throwState.elapsedTime != 0) {
@@ -212,7 +212,7 @@ public partial class NetworkCompetitionState : NetworkBehaviour {
 		// Local simulation time is shifted back by the sync delay and onto the sender's clock, so
 		// replay runs behind the latest received updates.
 		float simSyncTime = Dir.rules.ElapsedThrowSimulationTime - simuInfo.simuSyncDelay + simuInfo.toSenderTime;
-		if (Dir.rules.Phase == ThrowPhase.NotStarted) {
+		if (Dir.rules.Phase == ThrowPhase.Undefined) {
 			if (simuInfo.runStartTime != 0 && simSyncTime > simuInfo.runStartTime) {
 				Dir.thrower.StartRunning(Dir.thrower.JavelinStartAngle(simuInfo.runStartTime));
 			}
@@ -281,7 +281,7 @@ public partial class NetworkCompetitionState : NetworkBehaviour {
 
 	public NetThrowerState cliLastSentThrowerState;
 
-	public void SendPlaythingStates(bool forceSend) {
+	public void SendPlaythingStates(bool forceSend = false) {
 		// Sends are limited to about 10 per second unless forced.
 		if (Time.realtimeSinceStartup - cliLastSendTime < 0.1f && !forceSend) return;
 		if (Dir.rules.Phase != ThrowPhase.Thrown && Dir.rules.Phase != ThrowPhase.Landed) {

@@ -2,6 +2,7 @@ using System.Text;
 using System.Collections.Generic;
 using MiniJSON;
 using UnityEngine;
+using ElriNex;
 using UnityEngine.Networking;
 
 /// <summary>

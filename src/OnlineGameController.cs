@@ -436,7 +436,7 @@ public class OnlineGameController : GameController
         }
 
         float waitStart = Time.realtimeSinceStartup;
-        while(CurrentState == OnlineGameState.Playing && Dir.rules.Phase != ThrowPhase.None) {
+        while(CurrentState == OnlineGameState.Playing && Dir.rules.Phase != ThrowPhase.Undefined) {
             float waited = Time.realtimeSinceStartup - waitStart;
             if( Dir.rules.Phase == ThrowPhase.Overstepped && Dir.rules.TimeSinceOverstepped > 0.5f) {
                 break;
@@ -527,7 +527,7 @@ public class OnlineGameController : GameController
             return;
         }
 
-        if(reason == ServerController.FriendRoomCloseReason.None) {
+        if(reason == ServerController.FriendRoomCloseReason.GameStarts) {
                 // But this is our friend!
         }
         else if(reason == ServerController.FriendRoomCloseReason.OrganizerDropped) {
@@ -835,7 +835,7 @@ public class OnlineGameController : GameController
                 yield return new WaitForSeconds(0.5f);
             }
             #if DEBUG
-            if(Dir.rules.Phase != ThrowPhase.None) {
+            if(Dir.rules.Phase != ThrowPhase.Undefined) {
                 Debug.LogError("Still not in None phase, in fact can't even wait this long: " + Dir.rules.Phase);
             }
             #endif
@@ -913,7 +913,7 @@ public class OnlineGameController : GameController
 
         InitThrow();
 
-        if(CurrentState != OnlineGameState.WaitingMatchedGame && Dir.ncs.turnState.simulatingPlayer == Dir.acco.PublicId && Dir.ncs.turnState.throwPhase != ThrowPhase.None) {
+        if(CurrentState != OnlineGameState.WaitingMatchedGame && Dir.ncs.turnState.simulatingPlayer == Dir.acco.PublicId && Dir.ncs.turnState.throwPhase != ThrowPhase.Undefined) {
             Dir.ncs.ApplyLatestPlaythingStates(); // We are running this game as race AND the last known phase for our throw isn't NONE. We must be stuck waiting for a re-roll - show current state
         }
 

@@ -1,4 +1,5 @@
 using UnityEngine;
+using ElriNex;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using TMPro;

@@ -5,8 +5,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using Debug = UnityEngine.Debug;
 using SLog = ElriNex.SLog;
-using SLogLevel = ElriNex.SLogLevel;
-using ScoringSystem = ElriNex.ScoringSystem;
 
 public class OnlineGameStartsMenuController : MenuController
 {

@@ -6,8 +6,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using Debug = UnityEngine.Debug;
 using SLog = ElriNex.SLog;
-using SLogLevel = ElriNex.SLogLevel;
-using ScoringSystem = ElriNex.ScoringSystem;
 using WindowController = ElriNex.WindowController;
 
 public class OnlineStandingsMenuController : MenuController

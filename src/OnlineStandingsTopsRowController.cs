@@ -4,8 +4,6 @@ using TMPro;
 using System.Diagnostics;
 using Debug = UnityEngine.Debug;
 using SLog = ElriNex.SLog;
-using SLogLevel = ElriNex.SLogLevel;
-using ScoringSystem = ElriNex.ScoringSystem;
 
 public class OnlineStandingsTopsRowController : MenuTopsRowController
 {
@@ -48,7 +46,7 @@ public class OnlineStandingsTopsRowController : MenuTopsRowController
                 return;
             }
             _entry = value;
-            countryFlag.sprite = Dir.flags.GetCountryFlagSprite(value.CountryCode);
+            countryFlag.sprite = PhocaFlags.GetCountryFlagSprite(value.CountryCode);
             // Hides the flag image when no sprite exists for the country code.
             if (countryFlag.sprite == null) {
                 countryFlag.enabled = false;

@@ -4,8 +4,6 @@ using TMPro;
 using System.Diagnostics;
 using Debug = UnityEngine.Debug;
 using SLog = ElriNex.SLog;
-using SLogLevel = ElriNex.SLogLevel;
-using ScoringSystem = ElriNex.ScoringSystem;
 using WindowController = ElriNex.WindowController;
 
 public class OnlineStartMenuController : MenuController

@@ -162,7 +162,7 @@ public class PlayerInfoMenuController : MenuController
     {
         headingText.text = acco.PublicName;
 
-        flagVisu.sprite = Dir.flags.GetCountryFlagSprite(acco.CountryCode);
+        flagVisu.sprite = PhocaFlags.GetCountryFlagSprite(acco.CountryCode);
 
         // The container is only ever hidden here, never shown again by this class.
         if (acco.RankingLeague == 0)

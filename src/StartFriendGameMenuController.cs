@@ -1,4 +1,5 @@
 using UnityEngine;
+using ElriNex;
 using UnityEngine.UI;
 
 
@@ -56,7 +57,7 @@ public class StartFriendGameMenuController : MenuController
   	void Update()
 	{
 		// Input and button state are ignored unless the window is fully active.
-		if (currentOperation != MenuController.MenuWindowOperationState.Active)
+		if (currentOperation != WindowController.WindowOperation.none)
 		{
 			return;
 		}

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using VoxelBusters.NativePlugins;
 using TMPro;
 using GameAnalyticsSDK;
 using System.Collections.Generic;
@@ -75,7 +74,7 @@ public class StartMenuController : MenuController {
   void Update() {
     // Pop-ups are checked in priority order, at most one per frame, and only when the window is
     // idle.
-    if (currentOperation != ElriNex.WindowController.WindowOperation.idle) {
+    if (currentOperation != ElriNex.WindowController.WindowOperation.none) {
       return;
     }
     bool exit = Input.GetKeyDown(KeyCode.Escape);

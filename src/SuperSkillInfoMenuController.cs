@@ -1,4 +1,5 @@
 using UnityEngine;
+using ElriNex;
 using TMPro;
 using GameAnalyticsSDK;
 using System;
@@ -26,7 +27,7 @@ public class SuperSkillInfoMenuController : MenuController {
   public static Thrower Thrower { get; set; }
 
   public void Continue() {
-    if (Dir.gm.CurrentMode == PlayMode.PlayWorldRecordTraining) {
+    if (Dir.gm.CurrentMode == GameMode.PlayWorldRecordTraining) {
       if (Thrower != null) {
         Dir.mm.ShowThrowerMenu(Thrower.throwerId);
       } else if (Equipment != null) {

@@ -10,10 +10,18 @@ namespace ElriNex {
     public string scoreType;
     public float score;
 
-    private Dictionary<string, object> pubData = new Dictionary<string, object> ();
+    public Dictionary<string, object> pubData = new Dictionary<string, object> ();
 
     public string PubDataGetString(string key) {
       return pubData.ContainsKey (key) ? pubData [key] as string : null;
+    }
+
+    /// <summary>
+    /// The number under key, or null when there is none.
+    /// </summary>
+    public float? PubDataGetFloat(string key) {
+      object value = pubData.ContainsKey (key) ? pubData [key] : null;
+      return value is long || value is double || value is float || value is int ? (float?)System.Convert.ToSingle (value) : null;
     }
 
     public void PubDataSet(string key, object value) {

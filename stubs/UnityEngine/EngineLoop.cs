@@ -147,6 +147,8 @@ namespace UnityEngine
         public static void Step(float deltaSeconds)
         {
             Time.Advance(deltaSeconds);
+            Input.NextFrame();
+            FrameStart?.Invoke();
             fixedAccumulator += Time.deltaTime;
             while (fixedAccumulator >= Time.fixedDeltaTime && Time.fixedDeltaTime > 0f)
             {
@@ -163,8 +165,15 @@ namespace UnityEngine
             RunCoroutines(false);
             foreach (var b in LiveBehaviours()) Send(b, "LateUpdate");
             RunCoroutines(true);
+            FrameEnd?.Invoke();
             DestroyDue();
         }
+
+        /// <summary>Called at the start of each frame, before the scripts (the network stand-in reads here).</summary>
+        public static event Action FrameStart;
+
+        /// <summary>Called at the end of each frame (the network stand-in sends state here).</summary>
+        public static event Action FrameEnd;
 
         /// <summary>Called once per fixed step before FixedUpdate (the physics stand-in hooks in here).</summary>
         public static event Action FixedStep;

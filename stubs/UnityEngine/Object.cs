@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public class Object
+    public partial class Object
     {
         internal bool isDestroyed;
 
@@ -70,6 +70,12 @@ namespace UnityEngine
 
         public GameObject gameObject => this;
 
+        public int layer;
+
+        public string tag { get; set; } = "Untagged";
+
+        public bool CompareTag(string t) => tag == t;
+
         public bool activeSelf => active;
 
         public bool activeInHierarchy => active && !isDestroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
@@ -118,7 +124,7 @@ namespace UnityEngine
 
         public Transform transform => gameObject.transform;
 
-        public string tag { get; set; } = "Untagged";
+        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
 
@@ -182,6 +188,33 @@ namespace UnityEngine
 
         Transform parentTransform;
 
+        public Vector3 localPosition { get; set; }
+        public Vector3 localScale { get; set; } = Vector3.one;
+        public Quaternion localRotation { get; set; } = Quaternion.identity;
+
+        public Vector3 position
+        {
+            get => parentTransform == null ? localPosition : parentTransform.position + localPosition;
+            set => localPosition = parentTransform == null ? value : value - parentTransform.position;
+        }
+
+        public Quaternion rotation
+        {
+            get => parentTransform == null ? localRotation : parentTransform.rotation * localRotation;
+            set => localRotation = parentTransform == null ? value : Quaternion.Euler(0, 0, value.eulerAngles.z - parentTransform.rotation.eulerAngles.z);
+        }
+
+        public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
+        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
+        public Vector3 right => rotation * Vector3.right;
+        public Vector3 up => rotation * Vector3.up;
+
+        public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Euler(0, 0, -rotation.eulerAngles.z) * direction;
+
+        public void Translate(Vector3 translation) => localPosition += translation;
+
+        public void Rotate(float x, float y, float z) => localEulerAngles = new Vector3(0, 0, localEulerAngles.z + z);
+
         public int childCount => children.Count;
 
         public Transform root => parentTransform == null ? this : parentTransform.root;
@@ -191,9 +224,11 @@ namespace UnityEngine
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
             bool was = gameObject.activeInHierarchy;
+            Vector3 world = position;
             parentTransform?.children.Remove(this);
             parentTransform = newParent;
             newParent?.children.Add(this);
+            if (worldPositionStays) position = world;
             EngineLoop.HierarchyActivityChanged(gameObject, was);
         }
 
@@ -215,6 +250,17 @@ namespace UnityEngine
             }
             return t;
         }
+
+        public void SetSiblingIndex(int index)
+        {
+            if (parentTransform == null) return;
+            parentTransform.children.Remove(this);
+            parentTransform.children.Insert(Math.Min(index, parentTransform.children.Count), this);
+        }
+
+        public int GetSiblingIndex() => parentTransform == null ? 0 : parentTransform.children.IndexOf(this);
+
+        public void SetAsFirstSibling() => SetSiblingIndex(0);
 
         public void SetAsLastSibling()
         {

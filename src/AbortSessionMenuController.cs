@@ -1,0 +1,2 @@
+public class AbortSessionMenuController : MenuController {
+}

@@ -1,0 +1,2 @@
+public class AccountIssueMenuController : MenuController {
+}

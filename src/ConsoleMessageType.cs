@@ -1,0 +1,7 @@
+public enum ConsoleMessageType {
+	ChatMsg,
+	StartGame,
+	LeaveCompetition,
+	Dropped,
+	Reconnected
+}

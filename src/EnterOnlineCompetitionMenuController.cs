@@ -1,0 +1,3 @@
+public class EnterOnlineCompetitionMenuController : MenuController {
+	public int BuyIn { get; set; }
+}

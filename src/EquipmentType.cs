@@ -1,0 +1,5 @@
+public enum EquipmentType {
+	Javelin,
+	Shoes,
+	Consumable
+}

@@ -1,0 +1,5 @@
+public class LeagueStandingsMenuController : MenuController {
+	public enum Mode { Daily }
+
+	public static Mode CurrentMode;
+}

@@ -1,0 +1,3 @@
+public class OfferCompetitionMenuController : MenuController {
+	public OurWebScore CompetitorsEntry { get; set; }
+}

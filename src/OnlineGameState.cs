@@ -1,0 +1,9 @@
+public enum OnlineGameState {
+	None,
+	Menu,
+	WaitingMatchedGame,
+	CreatingFriendGame,
+	JoiningFriendGame,
+	Playing,
+	Finished
+}

@@ -1,0 +1,3 @@
+public class PlayerProfileMenuController : MenuController {
+	public OurWebScore WantedCompetition { get; set; }
+}

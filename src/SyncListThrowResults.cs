@@ -1,0 +1,4 @@
+using UnityEngine.Networking;
+
+public class SyncListThrowResults : SyncListStruct<ThrowResultState> {
+}

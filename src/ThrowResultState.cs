@@ -1,0 +1,7 @@
+/// <summary>
+/// One throw's result in a competition.
+/// </summary>
+public struct ThrowResultState {
+	public byte playerNum;
+	public float result;
+}

@@ -1,0 +1,6 @@
+public class ThrowerGoodieMenuController : MenuController {
+	public enum Mode { Rage, Zen, Bunny }
+
+	public static Mode CurrentMode;
+	public static string ThrowerId;
+}

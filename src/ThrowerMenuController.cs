@@ -1,0 +1,3 @@
+public class ThrowerMenuController : MenuController {
+	public static string ThrowerId;
+}
