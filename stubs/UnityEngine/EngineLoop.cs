@@ -313,6 +313,7 @@ namespace UnityEngine
                     Finish();
                     return;
                 }
+                if (Done) return;
                 if (!more)
                 {
                     stack.Pop();

@@ -1,0 +1,150 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using Path = System.IO.Path;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host
+{
+    /// <summary>
+    /// The player: Host client|server [--webservice URL] [--appkey KEY] [--data DIR] [game parameters].
+    /// It builds the scene and runs the frames in real time. The client reads its input from
+    /// standard input, a line a command: key NAME, click METHOD, type FIELD TEXT, wait SECONDS,
+    /// show, quit.
+    /// </summary>
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            if (args.Length < 1 || (args[0] != "client" && args[0] != "server"))
+            {
+                Console.Error.WriteLine("usage: Host.exe client|server [--webservice URL] [--appkey KEY] [--data DIR] [-netaddress A -netport N ...]");
+                return 2;
+            }
+            var settings = new Settings();
+            string data = Path.Combine(Path.GetTempPath(), "javelin-" + args[0]);
+            for (int i = 1; i + 1 < args.Length; i++)
+            {
+                if (args[i] == "--webservice") settings.WebService = args[i + 1];
+                else if (args[i] == "--appkey") settings.AppKey = args[i + 1];
+                else if (args[i] == "--data") data = args[i + 1];
+            }
+            Application.persistentDataPath = data;
+            Resources.Folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources");
+
+            if (args[0] == "client") Scenes.BuildClient(settings); else Scenes.BuildServer(settings);
+
+            var commands = new ConcurrentQueue<string>();
+            bool inputEnded = false;
+            if (args[0] == "client")
+            {
+                new Thread(() =>
+                {
+                    string line;
+                    while ((line = Console.ReadLine()) != null) commands.Enqueue(line);
+                    inputEnded = true;
+                }) { IsBackground = true }.Start();
+            }
+
+            var clock = Stopwatch.StartNew();
+            double last = 0, waitUntil = 0;
+            while (!EngineLoop.QuitRequested)
+            {
+                double now = clock.Elapsed.TotalSeconds;
+                EngineLoop.Step((float)Math.Min(now - last, 0.1));
+                last = now;
+                if (now >= waitUntil && commands.TryDequeue(out string command))
+                {
+                    double wait = Run(command);
+                    waitUntil = clock.Elapsed.TotalSeconds + wait;
+                }
+                else if (now >= waitUntil && inputEnded && commands.IsEmpty) break;
+                Thread.Sleep(15);
+            }
+            return 0;
+        }
+
+        /// <summary>Runs a command; gives the seconds to wait before the next one.</summary>
+        static double Run(string line)
+        {
+            string[] words = line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0) return 0;
+            switch (words[0])
+            {
+                case "key":
+                    if (words.Length > 1 && Enum.TryParse(words[1], out KeyCode key)) Input.PressKey(key);
+                    else Console.WriteLine("unknown key");
+                    return 0.1;
+                case "click":
+                    Click(words.Length > 1 ? words[1] : "");
+                    return 0.1;
+                case "type":
+                    TypeText(words.Length > 1 ? words[1] : "", words.Length > 2 ? words[2] : "");
+                    return 0;
+                case "wait":
+                    return words.Length > 1 && double.TryParse(words[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double s) ? s : 1;
+                case "show":
+                    Show();
+                    return 0;
+                case "quit":
+                    Application.Quit();
+                    return 0;
+                default:
+                    Console.WriteLine("unknown command: " + words[0]);
+                    return 0;
+            }
+        }
+
+        static List<MenuController> OpenMenus => Dir.mm.ActiveMenus ?? new List<MenuController>();
+
+        /// <summary>Does what a button bound to the public method of an open menu does.</summary>
+        static void Click(string method)
+        {
+            foreach (MenuController menu in Enumerable.Reverse(OpenMenus))
+            {
+                MethodInfo m = menu.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);
+                if (m != null)
+                {
+                    m.Invoke(menu, null);
+                    return;
+                }
+            }
+            Console.WriteLine("no open menu has " + method);
+        }
+
+        static void TypeText(string field, string text)
+        {
+            foreach (MenuController menu in OpenMenus)
+                foreach (InputField input in menu.GetComponentsInChildren<InputField>())
+                    if (input.gameObject.name == field)
+                    {
+                        input.text = text;
+                        return;
+                    }
+            Console.WriteLine("no open menu has the input " + field);
+        }
+
+        /// <summary>Prints the open menus and their visible texts, as the screen would show them.</summary>
+        static void Show()
+        {
+            foreach (MenuController menu in OpenMenus)
+            {
+                Console.WriteLine("[" + menu.GetType().Name + "]");
+                foreach (Component c in menu.GetComponentsInChildren<Component>())
+                {
+                    string text = (c as TMPro.TMP_Text)?.text ?? (c as Text)?.text ?? (c as InputField)?.text;
+                    if (!string.IsNullOrEmpty(text)) Console.WriteLine("  " + ObjectPath(c.transform, menu.transform) + ": " + text);
+                }
+            }
+            Console.Out.Flush();
+        }
+
+        static string ObjectPath(Transform t, Transform root) => t == root || t.parent == null ? "" : (t.parent == root ? "" : ObjectPath(t.parent, root) + "/") + t.gameObject.name;
+    }
+}
