@@ -46,7 +46,7 @@ public class HighScoreManager : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// The player's rank (0 the best) in the league's week's totals up to the given day.
+	/// The player's rank (0 the best) in the league's weekly totals.
 	/// </summary>
 	public int GetWeeklyRank(int dayOfWeek) {
 		int? rank = LeagueWeeklyTop != null ? LeagueWeeklyTop.GetRank(EntryId) : null;

@@ -77,8 +77,22 @@ public class OurPlayerAccount : WebAccountCore {
 	}
 
 	/// <summary>
-	/// The coins, checked against the masked copy kept in memory; a tampered value counts as a
-	/// xiit and reads as the masked copy.
+	/// Taking the server's state is a legitimate change of the coins too.
+	/// </summary>
+	public override void ApplyServerState(WebAccountCore serverAccount) {
+		base.ApplyServerState(serverAccount);
+		coinsGuard = null;
+	}
+
+	public override bool CombineServerState(WebAccountCore serverAccount) {
+		bool combined = base.CombineServerState(serverAccount);
+		coinsGuard = null;
+		return combined;
+	}
+
+	/// <summary>
+	/// The coins, checked against the masked copy kept in memory since the last legitimate change;
+	/// a tampered value counts as a xiit and reads as the masked copy.
 	/// </summary>
 	public int SafeCoins {
 		get {
