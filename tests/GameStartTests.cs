@@ -42,6 +42,20 @@ namespace Tests
         }
 
         [Fact]
+        public void Server_WithoutNetAddress_Quits()
+        {
+            string host = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Host.exe");
+            var server = Process.Start(new ProcessStartInfo("mono", $"\"{host}\" server --webservice {web.EndPoint} --appkey {AppKey} --data \"{data}\"")
+            {
+                UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true
+            });
+            bool exited = server.WaitForExit(30000);
+            if (!exited) server.Kill();
+            Assert.True(exited);
+            Assert.Contains("netaddress parameter not given", server.StandardError.ReadToEnd());
+        }
+
+        [Fact]
         public void Server_ListensAndPublishesItsInfo()
         {
             int port = FreePort();
