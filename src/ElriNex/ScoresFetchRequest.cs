@@ -53,18 +53,7 @@ namespace ElriNex {
       string filters = SentObject;
       WWWForm form = new WWWForm ();
       form.AddField ("filters", filters);
-      if (!string.IsNullOrEmpty (Api.osInfo)) {
-        form.AddField ("os", Api.osInfo);
-      }
-      form.AddField ("cs", Crypt.sha1 (Api.appKey + ":" + filters));
-      WWWRequest = new WWW (Api.ServerEndPoint + "?gid=" + Api.appId + "&ver=" + Api.appVersion + "&action=scorefetch", form);
-      yield return WWWRequest;
-      if (!string.IsNullOrEmpty (WWWRequest.error)) {
-        Result = RequestResult.RequestError;
-        InvokeCallback ();
-        yield break;
-      }
-      yield return Api.StartCoroutine (ParseResponseObject (Api));
+      yield return SendForm (Api, "scorefetch", form, filters);
       if (Result == RequestResult.Ok) {
         List<object> packed = ResponseObject.ContainsKey ("scores") ? ResponseObject ["scores"] as List<object> : null;
         List<WebScore> scores = new List<WebScore> ();

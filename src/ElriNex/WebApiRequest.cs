@@ -185,6 +185,24 @@ namespace ElriNex {
       Result = RequestResult.Ok;
     }
 
+    /// <summary>
+    /// Posts the form for the action with its os and checksum fields, waits for the answer and
+    /// parses it into ResponseObject and Result.
+    /// </summary>
+    protected IEnumerator SendForm(WebApi api, string action, WWWForm form, string checksum) {
+      if (!string.IsNullOrEmpty (api.osInfo)) {
+        form.AddField ("os", api.osInfo);
+      }
+      form.AddField ("cs", Crypt.sha1 (api.appKey + ":" + checksum));
+      WWWRequest = new WWW (api.ServerEndPoint + "?gid=" + api.appId + "&ver=" + api.appVersion + "&action=" + action, form);
+      yield return WWWRequest;
+      if (!string.IsNullOrEmpty (WWWRequest.error)) {
+        Result = RequestResult.RequestError;
+        yield break;
+      }
+      yield return api.StartCoroutine (ParseResponseObject (api));
+    }
+
     protected bool ParseServerTime(string timeStr, out DateTime dt) {
       DateTime? datetime = Times.ParseUTCDateTime(timeStr);
       if (!datetime.HasValue) {

@@ -27,7 +27,7 @@ namespace ElriNex {
       form.AddField ("sid", Session.SessionId);
       form.AddField ("aid", Session.AccountId);
       form.AddField ("object", SentObject);
-      yield return Send ("objcreate", form, Session.AccountId + "," + Session.SessionId);
+      yield return SendForm (Api, "objcreate", form, Session.AccountId + "," + Session.SessionId);
       if (Result == RequestResult.Ok) {
         string oid = ResponseObject.ContainsKey ("oid") ? ResponseObject ["oid"] as string : null;
         if (oid == null) {

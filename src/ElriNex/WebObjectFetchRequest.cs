@@ -30,7 +30,7 @@ namespace ElriNex {
       form.AddField ("sid", Session.SessionId);
       form.AddField ("aid", Session.AccountId);
       form.AddField ("filters", filters);
-      yield return Send ("objfetch", form, filters);
+      yield return SendForm (Api, "objfetch", form, filters);
       if (Result == RequestResult.Ok) {
         List<object> packed = ResponseObject.ContainsKey ("objects") ? ResponseObject ["objects"] as List<object> : null;
         List<WebObject> objects = new List<WebObject> ();

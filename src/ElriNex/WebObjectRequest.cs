@@ -54,26 +54,5 @@ namespace ElriNex {
       }
       return true;
     }
-
-    protected string Url(string action) {
-      return Api.ServerEndPoint + "?gid=" + Api.appId + "&ver=" + Api.appVersion + "&action=" + action;
-    }
-
-    /// <summary>
-    /// Sends the form and parses the answer into ResponseObject and Result.
-    /// </summary>
-    protected IEnumerator Send(string action, WWWForm form, string checksum) {
-      if (!string.IsNullOrEmpty (Api.osInfo)) {
-        form.AddField ("os", Api.osInfo);
-      }
-      form.AddField ("cs", Crypt.sha1 (Api.appKey + ":" + checksum));
-      WWWRequest = new WWW (Url (action), form);
-      yield return WWWRequest;
-      if (!string.IsNullOrEmpty (WWWRequest.error)) {
-        Result = RequestResult.RequestError;
-        yield break;
-      }
-      yield return Api.StartCoroutine (ParseResponseObject (Api));
-    }
   }
 }

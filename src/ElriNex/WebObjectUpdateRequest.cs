@@ -28,7 +28,7 @@ namespace ElriNex {
       form.AddField ("aid", Session.AccountId);
       form.AddField ("oid", Object.PublicId);
       form.AddField ("object", SentObject);
-      yield return Send ("objupdate", form, Object.PublicId + "," + Session.SessionId);
+      yield return SendForm (Api, "objupdate", form, Object.PublicId + "," + Session.SessionId);
       if (Result == RequestResult.Ok) {
         Object.lastSyncState = new WebObject (Object);
       }
