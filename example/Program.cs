@@ -8,6 +8,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Host
@@ -15,8 +16,8 @@ namespace Host
     /// <summary>
     /// The player: Host client|server [--webservice URL] [--appkey KEY] [--data DIR] [game parameters].
     /// It builds the scene and runs the frames in real time. The client reads its input from
-    /// standard input, a line a command: key NAME, click METHOD, type FIELD TEXT, wait SECONDS,
-    /// show, quit.
+    /// standard input, a line a command: key NAME, click METHOD [ROW], press BUTTON, release BUTTON,
+    /// type FIELD TEXT, wait SECONDS, show, quit.
     /// </summary>
     public static class Program
     {
@@ -82,8 +83,12 @@ namespace Host
                     else Console.WriteLine("unknown key");
                     return 0.1;
                 case "click":
-                    Click(words.Length > 1 ? words[1] : "");
+                    Click(words.Length > 1 ? words[1] : "", words.Length > 2 && int.TryParse(words[2], out int row) ? row : 1);
                     return 0.1;
+                case "press":
+                case "release":
+                    Press(words.Length > 1 ? words[1] : "", words[0] == "press");
+                    return 0;
                 case "type":
                     TypeText(words.Length > 1 ? words[1] : "", words.Length > 2 ? words[2] : "");
                     return 0;
@@ -91,6 +96,9 @@ namespace Host
                     return words.Length > 1 && double.TryParse(words[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double s) ? s : 1;
                 case "show":
                     Show();
+                    return 0;
+                case "debug": // TEMP
+                    Console.WriteLine($"DBG state={Dir.ogc.CurrentState} phase={Dir.rules.Phase} thrower={(Dir.thrower != null ? Dir.thrower.transform.position.ToString() : "-")} v={(Dir.thrower != null ? Dir.thrower.GetComponent<Rigidbody2D>().velocity.ToString() : "-")} ncs={(Dir.ncs != null ? Dir.ncs.turnState.turnNum + "/" + Dir.ncs.turnState.simulatingPlayer + "/" + Dir.ncs.turnState.throwPhase + " results=" + string.Join(",", Dir.ncs.throwResults.Select(r => r.playerNum + ":" + r.result)) : "-")} me={Dir.acco.PublicId} competitor={Dir.ogc.IsCompetitorsTurn} coins={Dir.acco.Coins} jav={(Dir.javelin != null ? Dir.javelin.transform.position + " a=" + Dir.javelin.transform.eulerAngles.z + " v=" + Dir.javelin.ThrowVelocity + " fly=" + Dir.javelin.Flying : "-")} final={Dir.rules.FinalScore}");
                     return 0;
                 case "quit":
                     Application.Quit();
@@ -103,19 +111,29 @@ namespace Host
 
         static List<MenuController> OpenMenus => Dir.mm.ActiveMenus ?? new List<MenuController>();
 
-        /// <summary>Does what a button bound to the public method of an open menu does.</summary>
-        static void Click(string method)
+        static MethodInfo PublicMethod(Component c, string name) => c.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);
+
+        /// <summary>
+        /// Does what a button bound to the public method of an open menu does; else what the button
+        /// of the row-th row of an open menu with that method does; else presses and releases the HUD's button of that name.
+        /// </summary>
+        static void Click(string method, int row)
         {
-            foreach (MenuController menu in Enumerable.Reverse(OpenMenus))
-            {
-                MethodInfo m = menu.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);
-                if (m != null)
-                {
-                    m.Invoke(menu, null);
-                    return;
-                }
-            }
-            Console.WriteLine("no open menu has " + method);
+            MenuController menu = Enumerable.Reverse(OpenMenus).FirstOrDefault(m => PublicMethod(m, method) != null);
+            Component target = menu ?? OpenMenus.SelectMany(m => m.GetComponentsInChildren<MonoBehaviour>().Where(c => c != m && PublicMethod(c, method) != null)).ElementAtOrDefault(row - 1);
+            if (target != null) PublicMethod(target, method).Invoke(target, null);
+            else if (Press(method, true)) Press(method, false);
+            else Console.WriteLine("no open menu, row or HUD button has " + method);
+        }
+
+        /// <summary>Presses or releases the HUD's button of that name.</summary>
+        static bool Press(string button, bool down)
+        {
+            EventTrigger trigger = Dir.hud.GetComponentsInChildren<EventTrigger>().FirstOrDefault(t => t.gameObject.name == button);
+            if (trigger == null) Console.WriteLine("the HUD has no button " + button);
+            else if (down) trigger.OnPointerDown(new PointerEventData(Dir.es));
+            else trigger.OnPointerUp(new PointerEventData(Dir.es));
+            return trigger != null;
         }
 
         static void TypeText(string field, string text)

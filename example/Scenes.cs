@@ -62,7 +62,13 @@ namespace Host
             menus.redGradient = new TMPro.VertexGradient(Color.red);
             menus.startMenuPrefab.welcomeText.text = "Welcome to the javelin stadium!";
             menus.startMenuPrefab.totalText.text = "Today's total";
-            Fill(game.AddComponent<HUDController>());
+            HUDController hud = game.AddComponent<HUDController>();
+            Fill(hud);
+            hud.chatInputField.gameObject.SetActive(false);
+            Trigger(hud.leftStepButton, "OnLeftStepButtonDown", null);
+            Trigger(hud.rightStepButton, "OnRightStepButtonDown", null);
+            Trigger(hud.throwButton, "OnThrowButtonDown", "OnThrowButtonReleased");
+            menus.onlineStandingsMenuPrefab.topsRowPrefab = Prefab<OnlineStandingsTopsRowController>("OnlineStandingsTopsRow");
             Network(game);
             EngineLoop.EndLoading();
         }
@@ -116,6 +122,19 @@ namespace Host
             nm.spawnPrefabs.Add(Networked(Prefab<NetworkRoom>("Room")).gameObject);
         }
 
+        /// <summary>The event trigger of a HUD button: pressing and releasing it send the thrower its messages.</summary>
+        static void Trigger(UnityEngine.UI.Button button, string down, string up)
+        {
+            var trigger = button.gameObject.AddComponent<EventTrigger>();
+            foreach (var (type, message) in new[] { (EventTriggerType.PointerDown, down), (EventTriggerType.PointerUp, up) })
+            {
+                if (message == null) continue;
+                var entry = new EventTrigger.Entry { eventID = type };
+                entry.callback.AddListener(_ => { if (Dir.thrower != null) Dir.thrower.SendMessage(message); });
+                trigger.triggers.Add(entry);
+            }
+        }
+
         static T Networked<T>(T behaviour) where T : Component
         {
             behaviour.gameObject.AddComponent<UnityEngine.Networking.NetworkIdentity>();
@@ -165,16 +184,19 @@ namespace Host
             thrower.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(0.5f, 2f);
             Child(thrower.gameObject, "groundCheck", new Vector3(0, -1.05f, 0));
             thrower.runAnimator.speed = 0;
+            thrower.shoesRunAnimator.gameObject.AddComponent<SpriteRenderer>();
+            thrower.aimShoesVisualization.AddComponent<SpriteRenderer>();
+            thrower.throwShoesVisualization.AddComponent<SpriteRenderer>();
             return thrower;
         }
 
-        /// <summary>A prefab: an inactive object outside the scene's tree holding a filled T.</summary>
+        /// <summary>A prefab: an asset outside the scene (it does not run) holding a filled T.</summary>
         public static T Prefab<T>(string name) where T : Component => (T)Prefab(typeof(T), name);
 
         static Component Prefab(Type type, string name)
         {
             var go = new GameObject(name);
-            go.SetActive(false);
+            EngineLoop.MakePrefab(go);
             Component c = go.AddComponent(type);
             Fill(c);
             return c;
@@ -191,6 +213,7 @@ namespace Host
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsInitOnly || f.IsDefined(typeof(HideInInspector), false)) continue;
+                    if (f.Name.StartsWith("srv") || f.Name.StartsWith("cli")) continue; // the network state's run-time fields
                     object value = f.GetValue(c);
                     if (value != null && !(value is Array a && a.Length == 0)) continue;
                     object filled = Make(f.FieldType, f.Name, c, depth);

@@ -225,8 +225,8 @@ public partial class NetworkCompetitionState : NetworkBehaviour {
 		if (!Dir.rules.Phase.In(ThrowPhase.Starting, ThrowPhase.Thrown, ThrowPhase.Landed)) {
 			ApplyThrowerState(simSyncTime);
 		}
-		if (!Dir.rules.Phase.In(ThrowPhase.Thrown, ThrowPhase.Landed) && throwState.elapsedTime > 0
-			&& simSyncTime >= throwState.elapsedTime) {
+		if (!Dir.rules.Phase.In(ThrowPhase.Thrown, ThrowPhase.Landed) && simuInfo.throwState.elapsedTime > 0
+			&& simSyncTime >= simuInfo.throwState.elapsedTime) {
 			ApplyThrow(simSyncTime);
 		}
 		// Only one special throw type is set per call, and only if it isn't already active.
@@ -341,11 +341,11 @@ public partial class NetworkCompetitionState : NetworkBehaviour {
 			}
 		} else if (!hasAfter) {
 			// No state after received yet - extrapolate into the future.
-			if (throwState.elapsedTime != 0) {
+			if (simuInfo.throwState.elapsedTime != 0) {
 				// If throw was executed, interpolate into throw position
 				float lerpTime = (simulationTime - before.elapsedTime) 
-					/ (throwState.elapsedTime - before.elapsedTime);
-				Dir.thrower.Position = Vector2.Lerp(before.position, throwState.position, lerpTime);
+					/ (simuInfo.throwState.elapsedTime - before.elapsedTime);
+				Dir.thrower.Position = Vector2.Lerp(before.position, simuInfo.throwState.position, lerpTime);
 				Dir.thrower.Rigid.velocity = before.velocity;
 			} else {
 				Dir.thrower.Position = before.position;

@@ -3,9 +3,8 @@ using System.Collections.Generic;
 using ElriNex;
 
 /// <summary>
-/// A top list of scores, best first. A player may have several entries; the best one counts for
-/// the player's rank. The previous best score and rank of the last added player are remembered,
-/// to tell progress.
+/// A top list of scores, best first, an entry a player: a better score replaces the player's entry.
+/// The previous best score and rank of the last added player are remembered, to tell progress.
 /// </summary>
 public class OurHighScoreList {
 	public string listName;
@@ -33,11 +32,17 @@ public class OurHighScoreList {
 	}
 
 	/// <summary>
-	/// Adds a score, keeping the list sorted best first.
+	/// Adds a score, keeping the list sorted best first; the player's entry stays when it is better.
 	/// </summary>
 	public OurWebScore Add(string playerId, string playerName, string scoreType, float score, DateTime? time, Dictionary<string, object> data) {
 		PrevScore = GetBestScore(playerId);
 		PrevRank = GetBestIndex(playerId);
+		if (PrevRank.HasValue) {
+			if (PrevScore >= score) {
+				return entries[PrevRank.Value];
+			}
+			entries.RemoveAt(PrevRank.Value);
+		}
 		var entry = new OurWebScore { playerId = playerId, playerName = playerName, scoreType = scoreType, score = score };
 		if (data != null) {
 			entry.pubData = data;

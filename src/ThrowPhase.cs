@@ -1,9 +1,9 @@
 /// <summary>
-/// The phases of one throw, in their order.
+/// The phases of one throw, in their order. Undefined and Starting name the one phase before a run.
 /// </summary>
 public enum ThrowPhase {
 	Undefined,
-	Starting,
+	Starting = Undefined,
 	Running,
 	Aiming,
 	Thrown,

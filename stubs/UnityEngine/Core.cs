@@ -351,6 +351,26 @@ namespace UnityEngine
             force = Vector2.zero;
             position += velocity * dt;
             if (angularVelocity != 0f) transform.localEulerAngles = new Vector3(0, 0, transform.localEulerAngles.z + angularVelocity * dt);
+            RestOnColliders();
+        }
+
+        /// <summary>A falling body with a collider comes to rest on the top of the colliders below it.</summary>
+        void RestOnColliders()
+        {
+            var own = GetComponent<Collider2D>();
+            if (own == null || velocity.y > 0f) return;
+            Vector2 c = position + own.offset;
+            float bottom = c.y - own.size.y / 2;
+            foreach (var other in Object.FindObjectsOfType<Collider2D>())
+            {
+                if (other.gameObject == gameObject || other.isTrigger || !other.enabled) continue;
+                Vector2 o = (Vector2)other.transform.position + other.offset;
+                float top = o.y + other.size.y / 2;
+                if (Math.Abs(c.x - o.x) > (own.size.x + other.size.x) / 2 || bottom >= top || bottom < o.y - other.size.y / 2) continue;
+                position += new Vector2(0, top - bottom);
+                velocity.y = 0f;
+                return;
+            }
         }
     }
 

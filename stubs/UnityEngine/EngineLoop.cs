@@ -42,6 +42,9 @@ namespace UnityEngine
 
         public static void BeginLoading() => Loading = true;
 
+        /// <summary>Makes the object a prefab: an asset outside the scene that never runs; its copies are active as it is authored.</summary>
+        public static void MakePrefab(GameObject go) => go.isPrefab = true;
+
         public static void EndLoading()
         {
             Loading = false;

@@ -1,6 +1,6 @@
 // Stand-in for the engine's Object.Instantiate: a deep copy of a GameObject tree with its
 // components. Serialized fields (public or [SerializeField]) are copied as the engine would;
-// references to objects inside the copied tree point at their copies.
+// references to objects inside the copied tree point at their copies; each copy has its own lists.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -79,6 +79,10 @@ namespace UnityEngine
                     var array = Array.CreateInstance(a.GetType().GetElementType(), a.Length);
                     for (int i = 0; i < a.Length; i++) array.SetValue(CopyValue(a.GetValue(i), map), i);
                     return array;
+                case Networking.SyncListBase syncList:
+                    var newSyncList = (Networking.SyncListBase)Activator.CreateInstance(value.GetType());
+                    foreach (var item in syncList.Items) newSyncList.Items.Add(CopyValue(item, map));
+                    return newSyncList;
                 case IList list when value.GetType().IsGenericType:
                     var newList = (IList)Activator.CreateInstance(value.GetType());
                     foreach (var item in list) newList.Add(CopyValue(item, map));

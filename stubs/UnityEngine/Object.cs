@@ -53,6 +53,7 @@ namespace UnityEngine
     public class GameObject : Object
     {
         internal readonly List<Component> components = new List<Component>();
+        internal bool isPrefab;
         bool active = true;
 
         public Transform transform { get; }
@@ -78,7 +79,7 @@ namespace UnityEngine
 
         public bool activeSelf => active;
 
-        public bool activeInHierarchy => active && !isDestroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
+        public bool activeInHierarchy => active && !isDestroyed && !isPrefab && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
         public void SetActive(bool value)
         {
@@ -131,6 +132,12 @@ namespace UnityEngine
         public Component GetComponent(Type type) => gameObject.GetComponent(type);
 
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
+
+        /// <summary>Calls the method of that name (any access) on each behaviour of the object.</summary>
+        public void SendMessage(string methodName)
+        {
+            foreach (var c in gameObject.components.OfType<MonoBehaviour>().ToList()) EngineLoop.Send(c, methodName);
+        }
 
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
 

@@ -45,6 +45,24 @@ namespace UnityEngine.EventSystems
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
     }
 
+    public enum EventTriggerType { PointerDown = 2, PointerUp = 3 }
+
+    /// <summary>Calls its entries' callbacks when the object it sits on is pressed or released.</summary>
+    public class EventTrigger : MonoBehaviour
+    {
+        [Serializable] public class TriggerEvent : Events.UnityEvent<BaseEventData> { }
+        [Serializable] public class Entry { public EventTriggerType eventID; public TriggerEvent callback = new TriggerEvent(); }
+        public List<Entry> triggers = new List<Entry>();
+
+        public void OnPointerDown(PointerEventData eventData) => Fire(EventTriggerType.PointerDown, eventData);
+        public void OnPointerUp(PointerEventData eventData) => Fire(EventTriggerType.PointerUp, eventData);
+
+        void Fire(EventTriggerType type, BaseEventData eventData)
+        {
+            foreach (var entry in triggers) if (entry.eventID == type) entry.callback.Invoke(eventData);
+        }
+    }
+
     public class EventSystem : UIBehaviour
     {
         public static EventSystem current => FindObjectOfType<EventSystem>();
