@@ -72,7 +72,7 @@ namespace Host
         }
 
         /// <summary>Runs a command; gives the seconds to wait before the next one.</summary>
-        static double Run(string line)
+        public static double Run(string line)
         {
             string[] words = line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0) return 0;
@@ -96,9 +96,6 @@ namespace Host
                     return words.Length > 1 && double.TryParse(words[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double s) ? s : 1;
                 case "show":
                     Show();
-                    return 0;
-                case "debug": // TEMP
-                    Console.WriteLine($"DBG state={Dir.ogc.CurrentState} phase={Dir.rules.Phase} thrower={(Dir.thrower != null ? Dir.thrower.transform.position.ToString() : "-")} v={(Dir.thrower != null ? Dir.thrower.GetComponent<Rigidbody2D>().velocity.ToString() : "-")} ncs={(Dir.ncs != null ? Dir.ncs.turnState.turnNum + "/" + Dir.ncs.turnState.simulatingPlayer + "/" + Dir.ncs.turnState.throwPhase + " results=" + string.Join(",", Dir.ncs.throwResults.Select(r => r.playerNum + ":" + r.result)) : "-")} me={Dir.acco.PublicId} competitor={Dir.ogc.IsCompetitorsTurn} coins={Dir.acco.Coins} jav={(Dir.javelin != null ? Dir.javelin.transform.position + " a=" + Dir.javelin.transform.eulerAngles.z + " v=" + Dir.javelin.ThrowVelocity + " fly=" + Dir.javelin.Flying : "-")} final={Dir.rules.FinalScore}");
                     return 0;
                 case "quit":
                     Application.Quit();

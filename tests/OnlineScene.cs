@@ -1,0 +1,126 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+using static Tests.WebServiceScene;
+
+namespace Tests
+{
+    /// <summary>
+    /// An online game as the README starts it: the web service, the dedicated server and one client
+    /// as host processes, and the local client's scene built in this process, typed into as the host does.
+    /// </summary>
+    public class OnlineScene : IDisposable
+    {
+        public readonly WebServiceScene Web = new WebServiceScene();
+        readonly string data = Path.Combine(Path.GetTempPath(), "javelin-online-" + Guid.NewGuid().ToString("N"));
+        readonly Process server, other;
+        public readonly StringBuilder Output = new StringBuilder();
+
+        public OnlineScene()
+        {
+            string settings = $"--webservice {Web.EndPoint} --appkey {AppKey}";
+            server = Start($"server -netaddress 127.0.0.1 -netport {FreePort()} -minpoolsize 2 -goodpoolsize 2 -minmatchsize 2 {settings} --data \"{data}/server\"");
+            other = Start($"client {settings} --data \"{data}/other\"");
+
+            // A new player: the statics that callbacks were registered in start empty.
+            foreach (FieldInfo f in typeof(GameManager).Assembly.GetTypes().SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)))
+                if (typeof(Delegate).IsAssignableFrom(f.FieldType) && !f.IsLiteral && !f.IsInitOnly) f.SetValue(null, null);
+            EngineLoop.Reset();
+            Application.persistentDataPath = Path.Combine(data, "local");
+            PlayerPrefs.Reload();
+            Resources.Folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources");
+            Host.Scenes.BuildClient(new Host.Settings { WebService = Web.EndPoint, AppKey = AppKey });
+            Until(() => Dir.mm.IsMenuEnabled(Dir.mm.startMenu) && Dir.acco.ActiveSession != null);
+            for (int tries = 0; !Printed("[StartMenuController]"); tries++)
+            {
+                if (tries == 60) throw new TimeoutException("the programs printed: " + Output);
+                Other("show");
+                Thread.Sleep(500);
+            }
+        }
+
+        bool Printed(string text)
+        {
+            lock (Output) return Output.ToString().Contains(text);
+        }
+
+        Process Start(string arguments)
+        {
+            string host = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Host.exe");
+            var p = Process.Start(new ProcessStartInfo("mono", $"\"{host}\" {arguments}")
+            {
+                UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true
+            });
+            p.OutputDataReceived += (s, e) => { lock (Output) Output.AppendLine(e.Data); };
+            p.ErrorDataReceived += (s, e) => { lock (Output) Output.AppendLine(e.Data); };
+            p.BeginOutputReadLine();
+            p.BeginErrorReadLine();
+            return p;
+        }
+
+        /// <summary>Types the lines into the other client.</summary>
+        public void Other(params string[] lines)
+        {
+            foreach (string line in lines) other.StandardInput.WriteLine(line);
+            other.StandardInput.Flush();
+        }
+
+        /// <summary>Types the lines into the local client, running the frames each one waits for.</summary>
+        public void Local(params string[] lines)
+        {
+            foreach (string line in lines)
+            {
+                double wait = Host.Program.Run(line), end = Time.unscaledTime + wait;
+                Until(() => Time.unscaledTime >= end);
+            }
+        }
+
+        /// <summary>Runs the frames in real time until done.</summary>
+        public void Until(Func<bool> done, double seconds = 30)
+        {
+            var clock = Stopwatch.StartNew();
+            double last = 0;
+            while (!done())
+            {
+                if (clock.Elapsed.TotalSeconds > seconds) throw new TimeoutException($"local: {Dir.ogc.CurrentState}, menus {string.Join(", ", Dir.mm.ActiveMenus ?? new System.Collections.Generic.List<MenuController>())}; the programs printed: " + Output);
+                Thread.Sleep(10);
+                double now = clock.Elapsed.TotalSeconds;
+                EngineLoop.Step((float)Math.Min(now - last, 0.1));
+                last = now;
+            }
+        }
+
+        /// <summary>Both players enter the starter competition and are matched.</summary>
+        public void EnterStarter()
+        {
+            const string enter = "click GoOnline\nwait 2\nclick StarterGame\nwait 1\nclick Enter";
+            Other(enter.Split('\n'));
+            Local(enter.Split('\n'));
+            Until(() => Dir.ncs != null && Dir.ogc.CurrentState == OnlineGameState.Playing, 60);
+        }
+
+        /// <summary>The step taps of a run (pairs of right and left), then the throw button pressed and released.</summary>
+        public static string[] Taps(int tapPairs, bool thrown = true) =>
+            Enumerable.Repeat(new[] { "click rightStepButton", "wait 0.3", "click leftStepButton", "wait 0.3" }, tapPairs).SelectMany(l => l)
+                .Concat(thrown ? new[] { "press throwButton", "wait 0.3", "release throwButton" } : new string[0]).ToArray();
+
+        public bool LocalsTurn => Dir.ncs.TurnActivePlayer == Dir.acco.PublicId;
+
+        public void Dispose()
+        {
+            foreach (var p in new[] { other, server })
+            {
+                if (!p.HasExited) p.Kill();
+                p.WaitForExit();
+            }
+            UnityEngine.Networking.NetworkManager.singleton?.client?.Shutdown();
+            Web.Dispose();
+            if (Directory.Exists(data)) Directory.Delete(data, true);
+        }
+    }
+}
