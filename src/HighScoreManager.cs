@@ -14,6 +14,7 @@ public class HighScoreManager : MonoBehaviour {
 	public float TodaysBestResult { get; private set; }
 	public float AlltimeBestResult { get; private set; }
 	public int WorldWeeklyEarnings { get; private set; }
+	public OurHighScoreList WorldWeeklyEarnersTop { get; private set; }
 	/// <summary>
 	/// Whether the last own throw raised the player's best of today, or of all time.
 	/// </summary>
@@ -22,6 +23,7 @@ public class HighScoreManager : MonoBehaviour {
 
 	void Awake() {
 		CurrentOnlineTop = new OurHighScoreList("online");
+		WorldWeeklyEarnersTop = new OurHighScoreList("world_weekly_earners");
 		AlltimeBestResult = PlayerPrefs.GetFloat("AlltimeBest", 0f);
 	}
 
@@ -55,6 +57,8 @@ public class HighScoreManager : MonoBehaviour {
 
 	public void AddWorldWeeklyEarnings(int coins) {
 		WorldWeeklyEarnings += coins;
+		WorldWeeklyEarnersTop.Clear();
+		WorldWeeklyEarnersTop.Add(EntryId, Dir.acco.PublicName, WorldWeeklyEarnersTop.listName, WorldWeeklyEarnings, Dir.gm.Now, null);
 	}
 
 	/// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Xunit;
-using static Tests.OnlineScene;
 
 namespace Tests
 {
@@ -11,26 +10,6 @@ namespace Tests
         readonly OnlineScene scene = new OnlineScene();
 
         public void Dispose() => scene.Dispose();
-
-        /// <summary>The local throw's phase, score and the javelin tip's x when it was scored.</summary>
-        (ThrowPhase phase, float score, float tipX) scored;
-
-        /// <summary>Plays the turn: the local player through its HUD, the other through its typed input; waits for the server's result.</summary>
-        float PlayTurn(int tapPairs, bool thrown = true)
-        {
-            int turn = Dir.ncs.turnState.turnNum;
-            if (scene.LocalsTurn)
-            {
-                Dir.rules.FinalScoreCallbacks += () => scored = (Dir.rules.Phase, Dir.rules.FinalScore,
-                    Dir.javelin.transform.position.x + Dir.javelin.transform.right.x * Dir.javelin.TipX);
-                // The run starts when the swinging javelin points at 45 degrees.
-                scene.Until(() => Dir.rules.Phase == ThrowPhase.Starting && Math.Abs(Dir.javelin.LocalAngle - 45f) < 3f);
-                scene.Local(Taps(tapPairs, thrown));
-            }
-            else scene.Other(Taps(tapPairs, thrown));
-            scene.Until(() => Dir.ncs.throwResults.Count > turn);
-            return Dir.ncs.throwResults[turn].result;
-        }
 
         [Fact]
         public void WaitingPlayers_AreMatchedIntoOneCompetition()
@@ -52,16 +31,9 @@ namespace Tests
         {
             scene.EnterStarter();
             bool replayed = false;
-            for (int turn = 0; turn < 6; turn++)
-            {
-                bool local = scene.LocalsTurn;
-                if (!local) Dir.rules.ThrownCallbacks += () => replayed = true;
-                float result = PlayTurn(local ? 4 : 3);
-                if (local) Assert.True(result > 0f && result == scored.score, "turn " + turn);
-                if (Dir.mm.IsMenuEnabled(Dir.mm.onlineStandingsMenu)) scene.Local("click Continue");
-            }
+            Dir.rules.ThrownCallbacks += () => replayed |= Dir.ogc.IsCompetitorsTurn;
+            scene.PlayToTheEnd((local, result) => Assert.True(!local || (result > 0f && result == scene.Scored.score)));
             Assert.True(replayed);
-            scene.Until(() => Dir.mm.IsMenuEnabled(Dir.mm.onlineGameFinishedMenu));
             Assert.Equal(6, Dir.ncs.throwResults.Count);
         }
 
@@ -69,24 +41,24 @@ namespace Tests
         public void Throw_ScoresWhereTheJavelinTipLands_PastTheLine()
         {
             scene.EnterStarter();
-            if (!scene.LocalsTurn) PlayTurn(3);
+            if (!scene.LocalsTurn) scene.PlayTurn(3);
 
-            float result = PlayTurn(4);
+            float result = scene.PlayTurn(4);
 
-            Assert.Equal(ThrowPhase.Landed, scored.phase);
-            Assert.Equal(scored.tipX - Dir.lev.throwLineX, scored.score, 3);
-            Assert.Equal(scored.score, result);
+            Assert.Equal(ThrowPhase.Landed, scene.Scored.phase);
+            Assert.Equal(scene.Scored.tipX - Dir.lev.throwLineX, scene.Scored.score, 3);
+            Assert.Equal(scene.Scored.score, result);
         }
 
         [Fact]
         public void RunningPastTheLine_IsAnOverstep_ScoringZero()
         {
             scene.EnterStarter();
-            if (!scene.LocalsTurn) PlayTurn(3);
+            if (!scene.LocalsTurn) scene.PlayTurn(3);
 
-            float result = PlayTurn(8, false);
+            float result = scene.PlayTurn(8, false);
 
-            Assert.Equal(ThrowPhase.Overstepped, scored.phase);
+            Assert.Equal(ThrowPhase.Overstepped, scene.Scored.phase);
             Assert.Equal(0f, result);
         }
 

@@ -44,7 +44,7 @@ namespace Tests
             }
         }
 
-        bool Printed(string text)
+        public bool Printed(string text)
         {
             lock (Output) return Output.ToString().Contains(text);
         }
@@ -95,12 +95,13 @@ namespace Tests
             }
         }
 
-        /// <summary>Both players enter the starter competition and are matched.</summary>
-        public void EnterStarter()
+        /// <summary>Both players enter the starter competition from the start menu (or the online start menu) and are matched.</summary>
+        public void EnterStarter(bool fromOnlineStart = false)
         {
-            const string enter = "click GoOnline\nwait 2\nclick StarterGame\nwait 1\nclick Enter";
-            Other(enter.Split('\n'));
-            Local(enter.Split('\n'));
+            // The other player's new account is made while its start menu shows.
+            string[] enter = (fromOnlineStart ? new string[0] : new[] { "wait 3", "click GoOnline", "wait 2" }).Concat(new[] { "click StarterGame", "wait 1", "click Enter" }).ToArray();
+            Other(enter);
+            Local(enter);
             Until(() => Dir.ncs != null && Dir.ogc.CurrentState == OnlineGameState.Playing, 60);
         }
 
@@ -108,6 +109,39 @@ namespace Tests
         public static string[] Taps(int tapPairs, bool thrown = true) =>
             Enumerable.Repeat(new[] { "click rightStepButton", "wait 0.3", "click leftStepButton", "wait 0.3" }, tapPairs).SelectMany(l => l)
                 .Concat(thrown ? new[] { "press throwButton", "wait 0.3", "release throwButton" } : new string[0]).ToArray();
+
+        /// <summary>The local throw's phase, score and the javelin tip's x when it was scored.</summary>
+        public (ThrowPhase phase, float score, float tipX) Scored;
+
+        /// <summary>Plays the turn: the local player through its HUD, the other through its typed input; waits for the server's result.</summary>
+        public float PlayTurn(int tapPairs, bool thrown = true)
+        {
+            int turn = Dir.ncs.turnState.turnNum;
+            if (LocalsTurn)
+            {
+                Dir.rules.FinalScoreCallbacks += () => Scored = (Dir.rules.Phase, Dir.rules.FinalScore,
+                    Dir.javelin.transform.position.x + Dir.javelin.transform.right.x * Dir.javelin.TipX);
+                // The run starts when the swinging javelin points at 45 degrees.
+                Until(() => Dir.rules.Phase == ThrowPhase.Starting && Math.Abs(Dir.javelin.LocalAngle - 45f) < 3f);
+                Local(Taps(tapPairs, thrown));
+            }
+            else Other(Taps(tapPairs, thrown));
+            Until(() => Dir.ncs.throwResults.Count > turn);
+            return Dir.ncs.throwResults[turn].result;
+        }
+
+        /// <summary>Plays the three rounds (the local player's runs are longer) to the finished menu; each turn played is told whose it was and its result.</summary>
+        public void PlayToTheEnd(Action<bool, float> turnPlayed = null)
+        {
+            while (Dir.ncs.throwResults.Count < Dir.ncs.players.Count * 3)
+            {
+                bool local = LocalsTurn;
+                float result = PlayTurn(local ? 4 : 3);
+                turnPlayed?.Invoke(local, result);
+                if (Dir.mm.IsMenuEnabled(Dir.mm.onlineStandingsMenu)) Local("click Continue");
+            }
+            Until(() => Dir.mm.IsMenuEnabled(Dir.mm.onlineGameFinishedMenu));
+        }
 
         public bool LocalsTurn => Dir.ncs.TurnActivePlayer == Dir.acco.PublicId;
 

@@ -1,0 +1,136 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>C16, S6, C17, C22 and the menus of the game's flow: the end of a competition played on the real server.</summary>
+    public class OnlineGameEndTests : IDisposable
+    {
+        readonly OnlineScene scene = new OnlineScene();
+
+        public void Dispose() => scene.Dispose();
+
+        static string[] Texts(MenuController menu) => menu.GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text).ToArray();
+
+        bool Synced => Dir.acco.lastSyncState != null && Dir.acco.lastSyncState.ChangesTo(Dir.acco) == null;
+
+        [Fact]
+        public void FinishedMenu_ShowsThePodium_AndItsContinuePaysThePrizeAndTheBonus()
+        {
+            scene.EnterStarter();
+            scene.PlayToTheEnd();
+            int coins = Dir.acco.SafeCoins;
+            float superSkill = Dir.acco.SuperSkill;
+            int prize = Dir.ogc.Prize(Dir.hsm.CurrentOnlineTop.GetRank(Dir.acco.PublicId).Value);
+
+            var podium = ((OnlineGameFinishedMenuController)Dir.mm.onlineGameFinishedMenu).podiumTexts.Select(t => t.text).ToArray();
+            Assert.Equal(Dir.hsm.CurrentOnlineTop.GetBestEntryByRank(0).playerName + ", " + Dir.hsm.CurrentOnlineTop.GetScore(0).Value.ToString("F2") + " m", podium[0]);
+            Assert.StartsWith(Dir.hsm.CurrentOnlineTop.GetBestEntryByRank(1).playerName + ", ", podium[1]);
+            scene.Local("click Continue");
+
+            Assert.Equal(coins + prize, Dir.acco.SafeCoins);
+            Assert.True(Dir.acco.SuperSkill > superSkill);
+            scene.Until(() => Synced);
+        }
+
+        [Fact]
+        public void Flow_GoesThroughItsMenusToTheOnlineStartMenu_AndTheNextCompetitionStartsClean()
+        {
+            scene.EnterStarter();
+            NetworkCompetitionState first = Dir.ncs;
+            Dir.acco.ABPoints = 3;
+            scene.PlayToTheEnd();
+
+            Dir.gm.askRatingAfterThrows = 1;
+            scene.Local("click Continue");
+            Assert.True(Dir.mm.IsMenuEnabled(Dir.mm.askRatingMenu));
+            scene.Local("click Later");
+            Assert.True(Dir.mm.IsMenuEnabled(Dir.mm.topsMenu));
+            Assert.Contains(Dir.acco.PublicName, Texts(Dir.mm.topsMenu));
+            scene.Local("key Escape");
+            scene.Until(() => Dir.mm.IsMenuEnabled(Dir.mm.abuseNotifyMenu));
+            scene.Local("click Continue");
+            Assert.Equal(3, Dir.acco.NotifiedABPoints);
+            scene.Until(() => Dir.mm.IsMenuEnabled(Dir.mm.onlineStartMenu));
+            Assert.False(Dir.gm.ShouldAskRating());
+
+            scene.Other("click Continue", "wait 1", "click Continue", "wait 2");
+            scene.EnterStarter(fromOnlineStart: true);
+            Assert.NotSame(first, Dir.ncs);
+            Assert.Equal(2, Dir.ncs.players.Count);
+            Assert.Empty(Dir.ncs.throwResults);
+        }
+
+        [Fact]
+        public void ProfileMenu_SavesOnlyAValidName_AndGoesBackToTheSettings()
+        {
+            scene.Local("click Settings", "wait 1", "click PlayerProfile", "wait 1", "type nameInputField x", "click Save");
+            Assert.True(Dir.mm.IsMenuEnabled(Dir.mm.profileMenu));
+            Assert.NotEqual("x", Dir.acco.PublicName);
+
+            scene.Local("type nameInputField Javelin Joe", "click Save");
+            Assert.Equal("Javelin Joe", Dir.acco.PublicName);
+            Assert.True(Dir.mm.IsMenuEnabled(Dir.mm.settingsMenu));
+            scene.Until(() => Synced);
+        }
+
+        [Fact]
+        public void Chat_ShowsOnBothConsoles_ThenExpires_AndAnEmptyLineSendsNothing()
+        {
+            scene.EnterStarter();
+            scene.PlayToTheEnd();
+            scene.Until(() => Dir.ncs.consoleMessages.Count == 0, 40);
+
+            scene.Local("click OnChatButtonPressed", "type chatInputField ", "click OnChatInputDone", "wait 1");
+            Assert.Empty(Dir.ncs.consoleMessages);
+            scene.Local("click OnChatButtonPressed", "type chatInputField well thrown", "click OnChatInputDone");
+            scene.Until(() => Texts(Dir.mm.onlineGameFinishedMenu).Contains("well thrown"));
+            scene.Other("show");
+            scene.Until(() => scene.Printed("chatMessage: well thrown"));
+
+            scene.Until(() => !Texts(Dir.mm.onlineGameFinishedMenu).Contains("well thrown"), 40);
+        }
+
+        [Fact]
+        public void Share_SavesTheScreenshot_AndHandsItToThePlatformsShare()
+        {
+            scene.EnterStarter();
+            scene.PlayToTheEnd();
+            var log = new StringWriter();
+            TextWriter stdout = Console.Out;
+            Console.SetOut(log);
+            Console.SetError(log);
+            try
+            {
+                scene.Local("click Share", "wait 1");
+            }
+            finally
+            {
+                Console.SetOut(stdout);
+                Console.SetError(new StreamWriter(Console.OpenStandardError()) { AutoFlush = true });
+            }
+
+            string path = Application.persistentDataPath + "/" + Dir.share.shareFilename;
+            Assert.True(File.Exists(path));
+            Assert.Contains("LaunchShare(" + OurTools.Translate("Share_Share Results") + ", Javelin Masters 3 Competition Results, " + path, log.ToString());
+        }
+
+        [Fact]
+        public void ReportAbuse_ShowsTheMessageInItsContext_AndKeepsTheReportOnTheAccount()
+        {
+            scene.EnterStarter();
+            ConsoleMessage message = Dir.ncs.consoleMessages[0];
+
+            Dir.mm.ShowReportAbuseMenu(message);
+            scene.Local("type commentInputField rude", "click Report");
+
+            Assert.False(Dir.mm.IsMenuEnabled(Dir.mm.reportAbuseMenu));
+            var report = (System.Collections.Generic.Dictionary<string, object>)((System.Collections.IList)Dir.acco.Data["abuseReports"])[0];
+            Assert.Equal((message.sender, message.message, "rude"), ((string)report["sender"], (string)report["message"], (string)report["comment"]));
+            scene.Until(() => Synced);
+        }
+    }
+}
