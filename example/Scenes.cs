@@ -44,7 +44,9 @@ namespace Host
             game.AddComponent<HighScoreManager>();
             game.AddComponent<MusicManager>().backgroundMusic = game.AddComponent<AudioSource>();
             game.AddComponent<AdsManager>();
-            game.AddComponent<PurchaseManager>();
+            PurchaseManager purchases = game.AddComponent<PurchaseManager>();
+            purchases.coinPacks.Add(new PurchaseManager.CoinPack { productId = "coins_1000", coins = 1000 });
+            purchases.coinPacks.Add(new PurchaseManager.CoinPack { productId = "coins_10000", coins = 10000 });
             game.AddComponent<AchievementsManager>();
             game.AddComponent<JavelinRules>();
             game.AddComponent<WebScores>();

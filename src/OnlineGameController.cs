@@ -1425,7 +1425,8 @@ public class OnlineGameController : GameController
         Debug.Log("OnlineGameController::OnDisconnect - Local client disconnected. CurrentState: " + CurrentState + "["+Time.frameCount+"]");
         #endif
 
-        if(RequiresConnection(CurrentState)) {
+        // A failed reconnection attempt is a disconnect too: one reconnection loop runs at a time.
+        if(RequiresConnection(CurrentState) && !Reconnecting) {
             Reconnecting = true;
             Dir.mm.ShowReconnectingMenu();
             StartCoroutine( ReconnectRoutine() );

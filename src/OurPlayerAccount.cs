@@ -146,8 +146,21 @@ public class OurPlayerAccount : WebAccountCore {
 		SLog.e("OurPlayerAccount::AddXiit - " + description);
 	}
 
+	/// <summary>
+	/// The public ids of the player's friends that the social sign-ins found.
+	/// </summary>
+	public List<object> FBFriends {
+		get { return GetList("fbFriends"); }
+		set { Data["fbFriends"] = value; }
+	}
+
+	public List<object> GCFriends {
+		get { return GetList("gcFriends"); }
+		set { Data["gcFriends"] = value; }
+	}
+
 	public bool IsFriend(string publicId) {
-		return GetList("friends").Contains(publicId);
+		return FBFriends.Contains(publicId) || GCFriends.Contains(publicId);
 	}
 
 	public void AddAbuseReport(ConsoleMessage reported, List<ConsoleMessage> context, string comment) {

@@ -25,7 +25,7 @@ namespace Tests
         [Fact]
         public void Client_StartsToTheStartMenu_WithItsTexts()
         {
-            EngineLoop.Reset();
+            NewPlayerProcess();
             Application.persistentDataPath = data;
             PlayerPrefs.Reload();
             Resources.Folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources");

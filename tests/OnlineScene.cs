@@ -18,31 +18,46 @@ namespace Tests
     {
         public readonly WebServiceScene Web = new WebServiceScene();
         readonly string data = Path.Combine(Path.GetTempPath(), "javelin-online-" + Guid.NewGuid().ToString("N"));
-        readonly Process server, other;
+        readonly Process other;
+        Process server;
+        readonly string serverArguments;
         public readonly StringBuilder Output = new StringBuilder();
 
-        public OnlineScene()
+        /// <param name="otherAccount">whether the local player plays with the other's account</param>
+        public OnlineScene(bool otherAccount = false)
         {
             string settings = $"--webservice {Web.EndPoint} --appkey {AppKey}";
-            server = Start($"server -netaddress 127.0.0.1 -netport {FreePort()} -minpoolsize 2 -goodpoolsize 2 -minmatchsize 2 {settings} --data \"{data}/server\"");
+            serverArguments = $"server -netaddress 127.0.0.1 -netport {FreePort()} -minpoolsize 2 -goodpoolsize 2 -minmatchsize 2 {settings} --data \"{data}/server\"";
+            server = Start(serverArguments);
             other = Start($"client {settings} --data \"{data}/other\"");
-
-            // A new player: the statics that callbacks were registered in start empty.
-            foreach (FieldInfo f in typeof(GameManager).Assembly.GetTypes().SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)))
-                if (typeof(Delegate).IsAssignableFrom(f.FieldType) && !f.IsLiteral && !f.IsInitOnly) f.SetValue(null, null);
-            EngineLoop.Reset();
-            Application.persistentDataPath = Path.Combine(data, "local");
-            PlayerPrefs.Reload();
-            Resources.Folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources");
-            Host.Scenes.BuildClient(new Host.Settings { WebService = Web.EndPoint, AppKey = AppKey });
-            Until(() => Dir.mm.IsMenuEnabled(Dir.mm.startMenu) && Dir.acco.ActiveSession != null);
             for (int tries = 0; !Printed("[StartMenuController]"); tries++)
             {
                 if (tries == 60) throw new TimeoutException("the programs printed: " + Output);
                 Other("show");
                 Thread.Sleep(500);
             }
+            if (otherAccount)
+            {
+                Directory.CreateDirectory(Path.Combine(data, "local"));
+                for (int tries = 0; !File.Exists(Path.Combine(data, "other", "player.json")) && tries < 60; tries++) Thread.Sleep(500);
+                File.Copy(Path.Combine(data, "other", "player.json"), Path.Combine(data, "local", "player.json"));
+            }
+
+            NewPlayerProcess();
+            Application.persistentDataPath = Path.Combine(data, "local");
+            PlayerPrefs.Reload();
+            Resources.Folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources");
+            Host.Scenes.BuildClient(new Host.Settings { WebService = Web.EndPoint, AppKey = AppKey });
+            Until(() => Dir.mm.IsMenuEnabled(Dir.mm.startMenu) && Dir.acco.ActiveSession != null);
+            // Players going online find the server once its info is published.
+            var servers = new ElriNex.WebObjectFilter { objectTypes = new System.Collections.Generic.List<string> { ElriNex.ServerWebObject.ObjectType } };
+            Until(() => Run(Web.Objects.FetchObjects(servers, Dir.acco.ActiveSession)).Objects.Count > 0);
         }
+
+        /// <summary>The dedicated server killed, and started again on its port.</summary>
+        public void KillServer() => server.Kill();
+
+        public void RestartServer() => server = Start(serverArguments);
 
         public bool Printed(string text)
         {
@@ -147,7 +162,7 @@ namespace Tests
 
         public void Dispose()
         {
-            foreach (var p in new[] { other, server })
+            foreach (var p in new[] { other, server }.Where(p => p != null))
             {
                 if (!p.HasExited) p.Kill();
                 p.WaitForExit();

@@ -1,5 +1,7 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -32,6 +34,18 @@ namespace Tests
             Accounts = Configure(go.AddComponent<WebAccounts>());
             Objects = Configure(go.AddComponent<WebObjects>());
             Scores = Configure(go.AddComponent<WebScores>());
+        }
+
+        /// <summary>As a new player process starts: the game's statics as its type initializers leave them, and a new engine.</summary>
+        public static void NewPlayerProcess()
+        {
+            foreach (Type t in typeof(GameManager).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters))
+            {
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Where(f => !f.IsLiteral && !f.IsInitOnly))
+                    f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+                t.TypeInitializer?.Invoke(null, null);
+            }
+            EngineLoop.Reset();
         }
 
         public static int FreePort()
