@@ -24,7 +24,7 @@ namespace Tests
         }
 
         [Fact]
-        public void StartFriendGame_WithCoins_PublishesTheRoom_AndCancelRefunds()
+        public void StartFriendGame_WithCoins_PublishesTheRoom_CancelRefunds_AndAnAdStartsOneFree()
         {
             scene = new OnlineScene();
             int coins = Dir.acco.SafeCoins;
@@ -34,6 +34,11 @@ namespace Tests
             Assert.Equal(coins - Dir.ogc.StarterGameBuyIn, Dir.acco.SafeCoins);
             scene.Until(() => PublishedGames().Any(g => g.OrganizerId == Dir.acco.PublicId && g.BuyIn == Dir.ogc.StarterGameBuyIn));
             scene.Local("wait 1", "click Cancel");
+            Assert.Equal(coins, Dir.acco.SafeCoins);
+
+            scene.Local("wait 2", "click FriendGame", "wait 1", "click CreateGame", "wait 1", "click WatchAd");
+            scene.Until(() => Dir.ogc.CurrentRoom != null && Dir.mm.IsMenuEnabled(Dir.mm.friendGameWaitingMenu));
+            Assert.Equal(OnlineGameState.CreatingFriendGame, Dir.ogc.CurrentState);
             Assert.Equal(coins, Dir.acco.SafeCoins);
         }
 
