@@ -17,7 +17,7 @@ namespace Host
     /// The player: Host client|server [--webservice URL] [--appkey KEY] [--data DIR] [game parameters].
     /// It builds the scene and runs the frames in real time. The client reads its input from
     /// standard input, a line a command: key NAME, click METHOD [ROW], press BUTTON, release BUTTON,
-    /// type FIELD TEXT, wait SECONDS, show, quit.
+    /// type FIELD TEXT (a text field, or a slider's value), wait SECONDS, show, quit.
     /// </summary>
     public static class Program
     {
@@ -136,12 +136,20 @@ namespace Host
         static void TypeText(string field, string text)
         {
             foreach (MenuController menu in OpenMenus)
+            {
                 foreach (InputField input in menu.GetComponentsInChildren<InputField>())
                     if (input.gameObject.name == field)
                     {
                         input.text = text;
                         return;
                     }
+                foreach (Slider slider in menu.GetComponentsInChildren<Slider>())
+                    if (slider.gameObject.name == field && slider.gameObject.activeInHierarchy)
+                    {
+                        slider.value = float.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
+                        return;
+                    }
+            }
             Console.WriteLine("no open menu has the input " + field);
         }
 

@@ -64,6 +64,10 @@ namespace Host
             menus.redGradient = new TMPro.VertexGradient(Color.red);
             menus.startMenuPrefab.welcomeText.text = "Welcome to the javelin stadium!";
             menus.startMenuPrefab.totalText.text = "Today's total";
+            LanguageMenuController languages = menus.languageMenuPrefab;
+            (languages.langFrench, languages.langSpanish, languages.langRussian, languages.langPortuguese) = ("Français", "Español", "Русский", "Português");
+            menus.superSkillInfoMenuPrefab.calculationRowPrefab.factor.format = "F2";
+            menus.playerInfoMenuPrefab.calculationRowPrefab.factor.format = "F2";
             HUDController hud = game.AddComponent<HUDController>();
             Fill(hud);
             hud.chatInputField.gameObject.SetActive(false);

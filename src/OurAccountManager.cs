@@ -81,6 +81,9 @@ public class OurAccountManager : MonoBehaviour {
 	}
 
 	IEnumerator SyncRoutine(OurPlayerAccount player) {
+		// A saved session is logged in again once, so the service's time and account changes are known
+		// (a new account learns them from its creation).
+		bool loggedIn = false;
 		while (true) {
 			if (!player.HasEffectiveCredentials()) {
 				AccountCreateRequest create = WebAccounts.Instance.CreateAccount(player, SecretKeyCredential.Randomized);
@@ -90,15 +93,17 @@ public class OurAccountManager : MonoBehaviour {
 				if (create.Result == WebApiRequest.RequestResult.Ok) {
 					player.AddEffectiveCredential(create.Cred);
 					player.session = create.Session;
+					loggedIn = true;
 					OnAccountUpdated(player);
 				}
-			} else if (player.ActiveSession == null || (player.ActiveSession.ValidTo - DateTime.Now).TotalSeconds < 300) {
+			} else if (!loggedIn || player.ActiveSession == null || (player.ActiveSession.ValidTo - DateTime.Now).TotalSeconds < 300) {
 				LoginRequest login = WebAccounts.Instance.Login(player, player.effectiveCredentials[0]);
 				while (login.Result == WebApiRequest.RequestResult.Undetermined) {
 					yield return null;
 				}
 				if (login.Result == WebApiRequest.RequestResult.Ok) {
 					player.session = login.Session;
+					loggedIn = true;
 					OnAccountUpdated(player);
 				}
 			} else {

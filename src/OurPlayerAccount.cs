@@ -382,7 +382,7 @@ public class OurPlayerAccount : WebAccountCore {
 	/// <summary>
 	/// Super skill of date's day: (distance sum + bonus) x factor, if the day still counts on now.
 	/// </summary>
-	public float GetDaySuperSkill(DateTime date, DateTime now) {
+	public float GetTotalSuperSkill(DateTime date, DateTime now) {
 		if (!Counts(date, now, false)) {
 			return 0f;
 		}
@@ -398,20 +398,16 @@ public class OurPlayerAccount : WebAccountCore {
 	}
 
 	/// <summary>
-	/// The super skill of date's day and every earlier day that still counts on now.
+	/// The super skill of today and every earlier day that still counts.
 	/// </summary>
-	public float GetTotalSuperSkill(DateTime date, DateTime now) {
-		float total = 0f;
-		for (DateTime d = date.Date; (now.Date - d).TotalDays < SuperSkillDays; d = d.AddDays(-1)) {
-			total += GetDaySuperSkill(d, now);
-		}
-		return total;
-	}
-
 	public float SuperSkill {
 		get {
 			DateTime now = Dir.gm != null ? Dir.gm.Now : DateTime.Now;
-			return GetTotalSuperSkill(now, now);
+			float total = 0f;
+			for (int days = 0; days < SuperSkillDays; days++) {
+				total += GetTotalSuperSkill(now.AddDays(-days), now);
+			}
+			return total;
 		}
 	}
 	#endregion

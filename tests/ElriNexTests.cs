@@ -261,5 +261,15 @@ namespace Tests
             LoginRequest down = Run(scene.Accounts.Login(null, new SecretKeyCredential("d", "k")));
             Assert.Equal(RequestResult.RequestError, down.Result);
         }
+
+        [Fact]
+        public void AnOlderClientThanTheServiceTakes_IsObsolete()
+        {
+            scene.Service.OldestClientVersion = new Version(1, 0, 1);
+            AccountCreateRequest req = Create(NewAccount("Anna"), SecretKeyCredential.Randomized);
+
+            Assert.Equal((RequestResult.ServerError, ServerErrorCode.ObsoleteClient), (req.Result, req.ServerError));
+            Assert.True(scene.Accounts.IsObsoleteClient);
+        }
     }
 }

@@ -25,13 +25,7 @@ namespace Tests
         [Fact]
         public void Client_StartsToTheStartMenu_WithItsTexts()
         {
-            NewPlayerProcess();
-            Application.persistentDataPath = data;
-            PlayerPrefs.Reload();
-            Resources.Folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources");
-            Host.Scenes.BuildClient(new Host.Settings { WebService = web.EndPoint, AppKey = AppKey });
-
-            Until(() => Dir.mm.IsMenuEnabled(Dir.mm.startMenu) && Dir.acco.ActiveSession != null);
+            web.StartClient(data);
 
             var menu = (StartMenuController)Dir.mm.startMenu;
             Assert.True(menu.welcomeText.gameObject.activeInHierarchy);

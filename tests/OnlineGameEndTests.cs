@@ -37,11 +37,13 @@ namespace Tests
         }
 
         [Fact]
-        public void Flow_GoesThroughItsMenusToTheOnlineStartMenu_AndTheNextCompetitionStartsClean()
+        public void Flow_GoesThroughItsMenusToTheOnlineStartMenu_WithTheNewLeaguesNoticeOnce_AndTheStartMenuShowsTheDaysTotalAndStandings_AndTheNextCompetitionStartsClean()
         {
             scene.EnterStarter();
             NetworkCompetitionState first = Dir.ncs;
             Dir.acco.ABPoints = 3;
+            Dir.acco.RankingLeague = 2;
+            Dir.acco.SetSuperSkillBonus(Dir.gm.Now.AddDays(-1), 2000f, true);
             scene.PlayToTheEnd();
 
             Dir.gm.askRatingAfterThrows = 1;
@@ -54,11 +56,23 @@ namespace Tests
             scene.Until(() => Dir.mm.IsMenuEnabled(Dir.mm.abuseNotifyMenu));
             scene.Local("click Continue");
             Assert.Equal(3, Dir.acco.NotifiedABPoints);
-            scene.Until(() => Dir.mm.IsMenuEnabled(Dir.mm.onlineStartMenu));
+            scene.Until(() => Dir.mm.IsMenuEnabled(Dir.mm.leagueChangedMenu));
+            Assert.Equal("Silver league", Texts(Dir.mm.leagueChangedMenu).Single());
+            scene.Local("click Continue", "wait 2");
+            Assert.True(Dir.mm.IsMenuEnabled(Dir.mm.onlineStartMenu));
+            Assert.Equal(2, Dir.acco.InformedRankingLeague);
             Assert.False(Dir.gm.ShouldAskRating());
 
+            scene.Local("click Cancel", "wait 2");
+            var start = (StartMenuController)Dir.mm.startMenu;
+            Assert.True(Dir.mm.IsMenuEnabled(start) && start.totalText.gameObject.activeSelf);
+            Assert.Equal((Dir.hsm.LeagueDailyTop.GetBestScore(Dir.hsm.EntryId).Value, "Best total this week!"), (start.totalCounter.TargetValue, start.targetText.text));
+            Assert.True(start.totalCounter.TargetValue > 0);
+            scene.Local("click LeagueStandings", "wait 1");
+            Assert.Equal(new[] { "1", Dir.acco.PublicName, start.totalCounter.TargetValue.ToString("F2") }, Texts(Dir.mm.leagueStandingsMenu));
+            scene.Local("key Escape", "wait 1");
             scene.Other("click Continue", "wait 1", "click Continue", "wait 2");
-            scene.EnterStarter(fromOnlineStart: true);
+            scene.EnterStarter();
             Assert.NotSame(first, Dir.ncs);
             Assert.Equal(2, Dir.ncs.players.Count);
             Assert.Empty(Dir.ncs.throwResults);

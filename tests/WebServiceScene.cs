@@ -48,6 +48,27 @@ namespace Tests
             EngineLoop.Reset();
         }
 
+        /// <summary>The client scene started on the data folder as a new process would, run to its start menu (and its session).</summary>
+        public void StartClient(string data, bool session = true)
+        {
+            NewPlayerProcess();
+            Application.persistentDataPath = data;
+            PlayerPrefs.Reload();
+            Resources.Folder = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources");
+            Host.Scenes.BuildClient(new Host.Settings { WebService = EndPoint, AppKey = AppKey });
+            Until(() => Dir.mm.IsMenuEnabled(Dir.mm.startMenu) && (!session || Dir.acco.ActiveSession != null));
+        }
+
+        /// <summary>Types the lines into the client as the host does, running the frames each one waits for.</summary>
+        public static void Type(params string[] lines)
+        {
+            foreach (string line in lines)
+            {
+                double end = Time.unscaledTime + Host.Program.Run(line);
+                Until(() => Time.unscaledTime >= end);
+            }
+        }
+
         public static int FreePort()
         {
             var l = new TcpListener(IPAddress.Loopback, 0);

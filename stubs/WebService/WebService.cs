@@ -19,7 +19,7 @@ namespace WebService
 {
     public class WebService
     {
-        const int ReservedCredential = 300, InvalidCredentials = 400, ConcurrentChange = 500, TargetNotFound = 600, AccessDenied = 700;
+        const int ObsoleteClient = 100, ReservedCredential = 300, InvalidCredentials = 400, ConcurrentChange = 500, TargetNotFound = 600, AccessDenied = 700;
         const string TimeFormat = "yyyy-MM-dd HH:mm:ss";
         static readonly string[] PrivateIdKeys = { null, "email", "fb", "gc", "gpg" };
 
@@ -49,6 +49,9 @@ namespace WebService
         public readonly List<string> ResetMails = new List<string>();
 
         public TimeSpan SessionLength = TimeSpan.FromHours(1);
+
+        /// <summary>Requests from client versions older than this answer ObsoleteClient (100); null takes all.</summary>
+        public Version OldestClientVersion;
 
         public WebService(int port, string appKey)
         {
@@ -85,7 +88,12 @@ namespace WebService
             JObject answer;
             lock (accounts)
             {
-                try { answer = Handle(action, form); }
+                try
+                {
+                    if (OldestClientVersion != null && Version.TryParse(context.Request.QueryString["ver"], out Version ver) && ver < OldestClientVersion)
+                        throw new Failure(ObsoleteClient);
+                    answer = Handle(action, form);
+                }
                 catch (Failure f) { answer = f.Answer; }
             }
             if (answer == null)
@@ -349,15 +357,21 @@ namespace WebService
 
     public static class Program
     {
-        /// <summary>WebService PORT APPKEY: serves until the process is ended.</summary>
+        /// <summary>
+        /// WebService PORT APPKEY [OLDEST_CLIENT_VERSION] [SCORES_FILE]: serves until the process is
+        /// ended. The scores file is a JSON array of scores as the fetch answers them; "-" skips an argument.
+        /// </summary>
         public static int Main(string[] args)
         {
             if (args.Length < 2 || !int.TryParse(args[0], out int port))
             {
-                Console.Error.WriteLine("usage: WebService.exe PORT APPKEY");
+                Console.Error.WriteLine("usage: WebService.exe PORT APPKEY [OLDEST_CLIENT_VERSION] [SCORES_FILE]");
                 return 2;
             }
-            new WebService(port, args[1]).Start();
+            var service = new WebService(port, args[1]);
+            if (args.Length > 2 && args[2] != "-") service.OldestClientVersion = Version.Parse(args[2]);
+            if (args.Length > 3) service.Scores.AddRange(JArray.Parse(File.ReadAllText(args[3])).Cast<JObject>());
+            service.Start();
             Console.WriteLine("Web service stand-in listening on http://127.0.0.1:" + port + "/");
             Thread.Sleep(Timeout.Infinite);
             return 0;
