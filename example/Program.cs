@@ -14,18 +14,19 @@ using UnityEngine.UI;
 namespace Host
 {
     /// <summary>
-    /// The player: Host client|server [--webservice URL] [--appkey KEY] [--data DIR] [game parameters].
-    /// It builds the scene and runs the frames in real time. The client reads its input from
-    /// standard input, a line a command: key NAME, click METHOD [ROW], press BUTTON, release BUTTON,
+    /// The player: Host client|server|splash|effects|account [--webservice URL] [--appkey KEY] [--data DIR] [game parameters].
+    /// It builds the scene and runs the frames in real time. All but the server read their input from
+    /// standard input, a line a command: key NAME, click (the mouse), click METHOD [ROW], press BUTTON, release BUTTON,
     /// type FIELD TEXT (a text field, or a slider's value), wait SECONDS, show, quit.
     /// </summary>
     public static class Program
     {
         public static int Main(string[] args)
         {
-            if (args.Length < 1 || (args[0] != "client" && args[0] != "server"))
+            string[] scenes = { "client", "server", "splash", "effects", "account" };
+            if (args.Length < 1 || !scenes.Contains(args[0]))
             {
-                Console.Error.WriteLine("usage: Host.exe client|server [--webservice URL] [--appkey KEY] [--data DIR] [-netaddress A -netport N ...]");
+                Console.Error.WriteLine("usage: Host.exe client|server|splash|effects|account [--webservice URL] [--appkey KEY] [--data DIR] [-netaddress A -netport N ...]");
                 return 2;
             }
             var settings = new Settings();
@@ -36,14 +37,18 @@ namespace Host
                 else if (args[i] == "--appkey") settings.AppKey = args[i + 1];
                 else if (args[i] == "--data") data = args[i + 1];
             }
-            Application.persistentDataPath = data;
+            Application.persistentDataPath = Directory.CreateDirectory(data).FullName;
             Resources.Folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources");
 
-            if (args[0] == "client") Scenes.BuildClient(settings); else Scenes.BuildServer(settings);
+            if (args[0] == "client") Scenes.BuildClient(settings);
+            else if (args[0] == "server") Scenes.BuildServer(settings);
+            else if (args[0] == "splash") Scenes.BuildSplash();
+            else if (args[0] == "effects") Scenes.BuildEffects();
+            else Scenes.BuildAccountTest(settings);
 
             var commands = new ConcurrentQueue<string>();
             bool inputEnded = false;
-            if (args[0] == "client")
+            if (args[0] != "server")
             {
                 new Thread(() =>
                 {
@@ -83,7 +88,8 @@ namespace Host
                     else Console.WriteLine("unknown key");
                     return 0.1;
                 case "click":
-                    Click(words.Length > 1 ? words[1] : "", words.Length > 2 && int.TryParse(words[2], out int row) ? row : 1);
+                    if (words.Length == 1) Input.Click();
+                    else Click(words[1], words.Length > 2 && int.TryParse(words[2], out int row) ? row : 1);
                     return 0.1;
                 case "press":
                 case "release":
@@ -106,7 +112,7 @@ namespace Host
             }
         }
 
-        static List<MenuController> OpenMenus => Dir.mm.ActiveMenus ?? new List<MenuController>();
+        static List<MenuController> OpenMenus => Dir.mm?.ActiveMenus ?? new List<MenuController>();
 
         static MethodInfo PublicMethod(Component c, string name) => c.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);
 
@@ -118,6 +124,7 @@ namespace Host
         {
             MenuController menu = Enumerable.Reverse(OpenMenus).FirstOrDefault(m => PublicMethod(m, method) != null);
             Component target = menu ?? OpenMenus.SelectMany(m => m.GetComponentsInChildren<MonoBehaviour>().Where(c => c != m && PublicMethod(c, method) != null)).ElementAtOrDefault(row - 1);
+            if (Dir.mm == null) target = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().FirstOrDefault(c => PublicMethod(c, method) != null);
             if (target != null) PublicMethod(target, method).Invoke(target, null);
             else if (Press(method, true)) Press(method, false);
             else Console.WriteLine("no open menu, row or HUD button has " + method);
@@ -126,7 +133,7 @@ namespace Host
         /// <summary>Presses or releases the HUD's button of that name.</summary>
         static bool Press(string button, bool down)
         {
-            EventTrigger trigger = Dir.hud.GetComponentsInChildren<EventTrigger>().FirstOrDefault(t => t.gameObject.name == button);
+            EventTrigger trigger = Dir.hud?.GetComponentsInChildren<EventTrigger>().FirstOrDefault(t => t.gameObject.name == button);
             if (trigger == null) Console.WriteLine("the HUD has no button " + button);
             else if (down) trigger.OnPointerDown(new PointerEventData(Dir.es));
             else trigger.OnPointerUp(new PointerEventData(Dir.es));

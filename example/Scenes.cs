@@ -41,7 +41,12 @@ namespace Host
             GameObject game = Common(settings);
             game.AddComponent<EventSystem>();
             game.AddComponent<LanguageManager>();
-            game.AddComponent<HighScoreManager>();
+            game.AddComponent<HighScoreManager>().throwTargets = Enum.GetValues(typeof(ThrowTarget.TargetType)).Cast<ThrowTarget.TargetType>().Select(type =>
+            {
+                var target = Child(game, "Target_" + type, Vector3.zero).AddComponent<ThrowTarget>();
+                target.targetType = type;
+                return target;
+            }).ToArray();
             game.AddComponent<MusicManager>().backgroundMusic = game.AddComponent<AudioSource>();
             game.AddComponent<AdsManager>();
             PurchaseManager purchases = game.AddComponent<PurchaseManager>();
@@ -74,9 +79,39 @@ namespace Host
             Trigger(hud.leftStepButton, "OnLeftStepButtonDown", null);
             Trigger(hud.rightStepButton, "OnRightStepButtonDown", null);
             Trigger(hud.throwButton, "OnThrowButtonDown", "OnThrowButtonReleased");
+            Fill(Child(game, "ThrowHand", Vector3.zero).AddComponent<ThrowHandController>());
+            var mirror = Child(menus.reportAbuseMenuPrefab.gameObject, "textInputMirror", Vector3.zero).AddComponent<SyncTMProText>();
+            mirror.sourceText = menus.reportAbuseMenuPrefab.textInput;
+            Fill(mirror);
             menus.onlineStandingsMenuPrefab.topsRowPrefab = Prefab<OnlineStandingsTopsRowController>("OnlineStandingsTopsRow");
             Network(game);
             EngineLoop.EndLoading();
+        }
+
+        /// <summary>The splash scene: its controller stops time and saves a screenshot on a click.</summary>
+        public static void BuildSplash()
+        {
+            EngineLoop.BeginLoading();
+            new GameObject("Splash").AddComponent<SplashScreenSceneController>();
+            EngineLoop.EndLoading();
+        }
+
+        /// <summary>The effects test scene: the main camera carries both effects, off; the controller cycles them.</summary>
+        public static void BuildEffects()
+        {
+            EngineLoop.BeginLoading();
+            var camera = new GameObject("Main Camera").AddComponent<Camera>();
+            camera.gameObject.AddComponent<FastBloom>().enabled = false;
+            camera.gameObject.AddComponent<Vignetting>().enabled = false;
+            new GameObject("Effects").AddComponent<TMProTestSceneController>();
+            EngineLoop.EndLoading();
+        }
+
+        /// <summary>The account manager test: the client scene with the tester, which copies and destroys the account manager prefab.</summary>
+        public static void BuildAccountTest(Settings settings)
+        {
+            BuildClient(settings);
+            new GameObject("AccountManagementTester").AddComponent<AccountManagementTester>();
         }
 
         public static void BuildServer(Settings settings)
@@ -106,6 +141,7 @@ namespace Host
             gm.incentiveEquipment.Add(Equipment("golden_javelin", EquipmentType.Javelin, 2000, e => { e.throwForceAdd = 0.1f; e.superSkillGrowthIncrease = 0.1f; e.offerAudioIsMusic = true; }));
             gm.throwers.Add(ThrowerPrefab("thrower_rookie"));
             game.AddComponent<OurAccountManager>();
+            gm.accountManagerPrefab = Prefab<OurAccountManager>("AccountManager");
             Configure(game.AddComponent<WebAccounts>(), settings);
             Configure(game.AddComponent<WebObjects>(), settings);
             return game;
@@ -158,6 +194,13 @@ namespace Host
             GameObject ground = Child(go, "Ground", new Vector3(0, -0.5f, 0));
             ground.layer = LayerMask.NameToLayer("Ground");
             ground.AddComponent<BoxCollider2D>().size = new Vector2(2000, 1);
+            if (id != "stadium") return level;
+            var stand = Child(go, "GrandStand", new Vector3(15, 3, 0)).AddComponent<GrandStandController>();
+            stand.gameObject.AddComponent<AudioSource>();
+            (stand.minSpectators, stand.maxSpectators) = (100, 1000);
+            stand.spectatorPrefabs = new[] { Prefab<Animator>("Spectator").gameObject };
+            Fill(stand);
+            stand.activeBgAudio = null;
             return level;
         }
 
@@ -193,6 +236,9 @@ namespace Host
             thrower.shoesRunAnimator.gameObject.AddComponent<SpriteRenderer>();
             thrower.aimShoesVisualization.AddComponent<SpriteRenderer>();
             thrower.throwShoesVisualization.AddComponent<SpriteRenderer>();
+            GameObject particles = Child(thrower.gameObject, "SuperSkillParticles", new Vector3(0, 2, 0));
+            particles.AddComponent<ParticleSystem>().Play();
+            particles.AddComponent<SuperSkillParticleController>();
             return thrower;
         }
 

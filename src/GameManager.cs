@@ -314,7 +314,12 @@ public class GameManager : Singleton<GameManager> {
 			equipment = player.EnabledEquipment
 		};
 		Throws++;
+		foreach (GrandStandController stand in Dir.lev.GetComponentsInChildren<GrandStandController>()) {
+			stand.RegisterCallbacks();
+		}
 		if (!simulated && player == Dir.acco) {
+			Dir.hud.ShowConsumableItems();
+			Dir.hsm.SetUpThrowTargets();
 			if (player.ThrowerRageActive(item) && Dir.thrower.TryAchieveRage()) {
 				SetRageThrow();
 				Invoke(RageAchievedCallbacks);

@@ -16,7 +16,7 @@ public class HighScoreManager : MonoBehaviour {
 	public int WorldWeeklyEarnings { get; private set; }
 	public OurHighScoreList WorldWeeklyEarnersTop { get; private set; }
 	/// <summary>
-	/// Whether the last own throw raised the player's best of today, or of all time.
+	/// Whether the last own throw improved on, or progressed past, one of the throw targets.
 	/// </summary>
 	public bool TargetsImproved { get; private set; }
 	public bool TargetsProgressed { get; private set; }
@@ -25,6 +25,26 @@ public class HighScoreManager : MonoBehaviour {
 		CurrentOnlineTop = new OurHighScoreList("online");
 		WorldWeeklyEarnersTop = new OurHighScoreList("world_weekly_earners");
 		AlltimeBestResult = PlayerPrefs.GetFloat("AlltimeBest", 0f);
+	}
+
+	public ThrowTarget[] throwTargets = new ThrowTarget[0];
+
+	/// <summary>
+	/// Points the throw targets at the competition's standings before the player's own throw: the
+	/// entry just above the player's (Next), the best (Best), and the player's own (the others).
+	/// </summary>
+	public void SetUpThrowTargets() {
+		int? own = CurrentOnlineTop.GetBestIndex(EntryId);
+		foreach (ThrowTarget target in throwTargets) {
+			target.TargetHighScoreList = CurrentOnlineTop;
+			if (target.targetType == ThrowTarget.TargetType.Next) {
+				target.Entry = CurrentOnlineTop.GetEntry((own ?? CurrentOnlineTop.Count) - 1) as OurWebScore;
+			} else if (target.targetType == ThrowTarget.TargetType.Best) {
+				target.Entry = CurrentOnlineTop.GetEntry(0) as OurWebScore;
+			} else {
+				target.Entry = CurrentOnlineTop.GetBestEntry(EntryId) as OurWebScore;
+			}
+		}
 	}
 
 	public string EntryId {
@@ -65,8 +85,8 @@ public class HighScoreManager : MonoBehaviour {
 	/// Takes a final score of the player's own throw into the day's and the week's totals.
 	/// </summary>
 	public void OnOwnFinalScore(float score) {
-		TargetsImproved = score > TodaysBestResult;
-		TargetsProgressed = score > AlltimeBestResult;
+		TargetsImproved = System.Array.Exists(throwTargets, t => t.Improved);
+		TargetsProgressed = System.Array.Exists(throwTargets, t => t.Progressed);
 		TodaysBestResult = Mathf.Max(TodaysBestResult, score);
 		if (score > AlltimeBestResult) {
 			AlltimeBestResult = score;

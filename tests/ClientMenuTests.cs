@@ -97,7 +97,7 @@ namespace Tests
         }
 
         [Fact]
-        public void EquipmentInfo_AfterARestart_ATimeLimitedItemIsBoughtAndEnabled_AndTooFewCoinsGoToTheBuyMenu()
+        public void EquipmentInfo_AfterARestart_ATimeLimitedItemIsBoughtAndActivated_AndTooFewCoinsGoToTheBuyMenu()
         {
             web.StartClient(data);
             web.StartClient(data);
@@ -107,8 +107,10 @@ namespace Tests
             Assert.True(Open(Dir.mm.superSkillInfoMenu));
             Assert.Equal(450, Dir.acco.SafeCoins);
             Assert.NotNull(Dir.acco.EquipmentValidTo(Dir.gm.shopEquipment[0]));
+            Type("click Continue", "wait 1", "click Pressed 1", "wait 1", "click Activate", "wait 1");
+            Assert.Contains("energy_drink", Dir.acco.EnabledEquipment);
 
-            Type("click Continue", "wait 1", "click Pressed 3", "wait 1", "click Buy", "wait 1", "click Back", "wait 1", "click Pressed 3", "wait 1");
+            Type("click Pressed 3", "wait 1", "click Buy", "wait 1", "click Back", "wait 1", "click Pressed 3", "wait 1");
             Assert.Equal(50, Dir.acco.SafeCoins);
             Type("click Coins", "wait 1");
             Assert.True(Open(Dir.mm.buyMenu));

@@ -133,12 +133,14 @@ namespace Tests
         }
 
         [Fact]
-        public void ReportAbuse_ShowsTheMessageInItsContext_AndKeepsTheReportOnTheAccount()
+        public void ReportAbuse_ShowsTheMessageInItsContextAndTheMirroredPrompt_AndKeepsTheReportOnTheAccount()
         {
             scene.EnterStarter();
             ConsoleMessage message = Dir.ncs.consoleMessages[0];
 
             Dir.mm.ShowReportAbuseMenu(message);
+            scene.Local("wait 0.1");
+            Assert.Equal(OurTools.Translate("Input_Tap to enter comment"), Dir.mm.reportAbuseMenu.GetComponentInChildren<SyncTMProText>().targetText.text);
             scene.Local("type commentInputField rude", "click Report");
 
             Assert.False(Dir.mm.IsMenuEnabled(Dir.mm.reportAbuseMenu));

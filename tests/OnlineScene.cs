@@ -110,12 +110,13 @@ namespace Tests
             }
         }
 
-        /// <summary>Both players enter the starter competition from the start menu (or the online start menu) and are matched.</summary>
-        public void EnterStarter(bool fromOnlineStart = false)
+        /// <summary>Both players enter the starter competition from the start menu (or the online start menu), the local one after a delay, and are matched.</summary>
+        public void EnterStarter(bool fromOnlineStart = false, double localDelay = 0)
         {
             // The other player's new account is made while its start menu shows.
             string[] enter = (fromOnlineStart ? new string[0] : new[] { "wait 3", "click GoOnline", "wait 2" }).Concat(new[] { "click StarterGame", "wait 1", "click Enter" }).ToArray();
             Other(enter);
+            Local("wait " + localDelay);
             Local(enter);
             Until(() => Dir.ncs != null && Dir.ogc.CurrentState == OnlineGameState.Playing, 60);
         }
@@ -145,13 +146,13 @@ namespace Tests
             return Dir.ncs.throwResults[turn].result;
         }
 
-        /// <summary>Plays the three rounds (the local player's runs are longer) to the finished menu; each turn played is told whose it was and its result.</summary>
-        public void PlayToTheEnd(Action<bool, float> turnPlayed = null)
+        /// <summary>Plays the three rounds (by default the local player's runs are longer) to the finished menu; each turn played is told whose it was and its result.</summary>
+        public void PlayToTheEnd(Action<bool, float> turnPlayed = null, int localTapPairs = 4, int otherTapPairs = 3)
         {
             while (Dir.ncs.throwResults.Count < Dir.ncs.players.Count * 3)
             {
                 bool local = LocalsTurn;
-                float result = PlayTurn(local ? 4 : 3);
+                float result = PlayTurn(local ? localTapPairs : otherTapPairs);
                 turnPlayed?.Invoke(local, result);
                 if (Dir.mm.IsMenuEnabled(Dir.mm.onlineStandingsMenu)) Local("click Continue");
             }

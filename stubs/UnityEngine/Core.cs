@@ -254,16 +254,32 @@ namespace UnityEngine
         {
             public Vector3 position;
             public Vector3 velocity;
+            public float remainingLifetime;
         }
 
         readonly List<Particle> particles = new List<Particle>();
-        public bool isPlaying { get; private set; }
+        [field: SerializeField] public bool isPlaying { get; private set; }
         public float emissionRate { get; set; } = 10f;
         public int particleCount => particles.Count;
         public MainModule main => new MainModule(this);
         public void Play() => isPlaying = true;
         public void Stop() => isPlaying = false;
-        public void Emit(int count) { for (int i = 0; i < count; i++) particles.Add(new Particle { position = transform.position }); }
+        public float startLifetime = 5f;
+        float emitted;
+        public void Emit(int count) { for (int i = 0; i < count; i++) particles.Add(new Particle { position = transform.position, remainingLifetime = startLifetime }); }
+
+        /// <summary>A frame of the player loop: a playing system emits at its rate, each particle moves by its velocity and dies when its lifetime is over.</summary>
+        internal void Simulate(float dt)
+        {
+            for (emitted += isPlaying ? emissionRate * dt : 0f; emitted >= 1f; emitted--) Emit(1);
+            for (int i = particles.Count - 1; i >= 0; i--)
+            {
+                Particle p = particles[i];
+                p.position += p.velocity * dt;
+                p.remainingLifetime -= dt;
+                if (p.remainingLifetime > 0f) particles[i] = p; else particles.RemoveAt(i);
+            }
+        }
         public int GetParticles(Particle[] buffer)
         {
             int n = Math.Min(buffer.Length, particles.Count);

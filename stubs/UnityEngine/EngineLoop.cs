@@ -165,6 +165,7 @@ namespace UnityEngine
                 if (started.Add(b)) Send(b, "Start");
             }
             foreach (var b in LiveBehaviours()) Send(b, "Update");
+            foreach (var p in AllComponents().OfType<ParticleSystem>().Where(p => p.gameObject.activeInHierarchy)) p.Simulate(Time.deltaTime);
             RunCoroutines(false);
             foreach (var b in LiveBehaviours()) Send(b, "LateUpdate");
             RunCoroutines(true);
