@@ -14,13 +14,8 @@ namespace Tests
     public class ClientMenuTests : IDisposable
     {
         readonly WebServiceScene web = new WebServiceScene();
-        readonly string data = Path.Combine(Path.GetTempPath(), "javelin-test-" + Guid.NewGuid().ToString("N"));
 
-        public void Dispose()
-        {
-            web.Dispose();
-            if (Directory.Exists(data)) Directory.Delete(data, true);
-        }
+        public void Dispose() => web.Dispose();
 
         static bool Open(MenuController menu) => Dir.mm.IsMenuEnabled(menu);
 
@@ -30,7 +25,7 @@ namespace Tests
         public void UpdateNotice_OpensForAnObsoleteClient_OnceAndIsLeft()
         {
             web.Service.OldestClientVersion = new Version(3, 1);
-            web.StartClient(data, session: false);
+            web.StartClient(session: false);
             Until(() => Open(Dir.mm.updateGameMenu));
 
             Type("click Continue", "wait 2");
@@ -42,7 +37,7 @@ namespace Tests
         [Fact]
         public void Settings_EachButtonOpensItsMenuAndComesBack_AndTheSliderSetsTheMusicVolume()
         {
-            web.StartClient(data);
+            web.StartClient();
             Type("click Settings", "wait 1");
             foreach (var (button, menu) in new (string, MenuController)[] { ("ControlsMenu", Dir.mm.adjustControlsMenuPrefab), ("LanguageMenu", Dir.mm.languageMenuPrefab), ("GameInfo", Dir.mm.gameInfoMenuPrefab), ("PlayerProfile", Dir.mm.profileMenuPrefab) })
             {
@@ -63,7 +58,7 @@ namespace Tests
         [Fact]
         public void Language_RowsShowTheirFlags_AndSuomiTurnsTheStartMenuFinnish()
         {
-            web.StartClient(data);
+            web.StartClient();
             Type("click Settings", "wait 1", "click LanguageMenu", "wait 1");
             LanguageSelector[] selectors = Dir.mm.languageMenu.GetComponentsInChildren<LanguageSelector>().Where(s => s.gameObject.activeInHierarchy).ToArray();
             Assert.Equal(11, selectors.Length);
@@ -81,7 +76,7 @@ namespace Tests
         [Fact]
         public void GameInfo_ShowsTheVersionAndItsTexts()
         {
-            web.StartClient(data);
+            web.StartClient();
             Type("click Settings", "wait 1", "click GameInfo", "wait 1");
             Assert.Equal(new[] { Dir.gm.GameVersion, "Game design:", "Created by" }, Texts(Dir.mm.gameInfoMenu));
         }
@@ -89,7 +84,7 @@ namespace Tests
         [Fact]
         public void Shop_ListsTheThrowers_AndTheEquipmentByCostWithNames()
         {
-            web.StartClient(data);
+            web.StartClient();
             Type("click Shop", "wait 1", "click Throwers", "wait 1");
             Assert.Equal("thrower_rookie: Owned\n", ((ThrowersMenuController)Dir.mm.throwersMenu).throwersText.text);
             Type("key Escape", "wait 1", "click Equipment", "wait 1");
@@ -99,8 +94,8 @@ namespace Tests
         [Fact]
         public void EquipmentInfo_AfterARestart_ATimeLimitedItemIsBoughtAndActivated_AndTooFewCoinsGoToTheBuyMenu()
         {
-            web.StartClient(data);
-            web.StartClient(data);
+            web.StartClient();
+            web.StartClient();
             Until(() => Dir.gm.ServerTime.HasValue);
 
             Type("click Shop", "wait 1", "click Equipment", "wait 1", "click Pressed 1", "wait 1", "click Buy", "wait 1");
@@ -119,7 +114,7 @@ namespace Tests
         [Fact]
         public void IncentiveOffer_BuyingOrWatchingAnAd_DeliversTheItem()
         {
-            web.StartClient(data);
+            web.StartClient();
             JavelinEquipment golden = Dir.gm.incentiveEquipment[0];
             Dir.acco.Coins = 2500;
             Dir.mm.ShowIncentiveEquipmentMenu(golden);
@@ -139,7 +134,7 @@ namespace Tests
         [Fact]
         public void SuperSkillInfo_RowsOlderTotalAndSum_AgreeWithTheAccount()
         {
-            web.StartClient(data);
+            web.StartClient();
             DateTime today = Dir.gm.Now;
             Dir.acco.SetSuperSkillDistance(Dir.gm.levels[0], today, 100f);
             Dir.acco.AddOwnedEquipment(Dir.gm.incentiveEquipment[0]);
@@ -166,7 +161,7 @@ namespace Tests
             Run(web.Accounts.CreateAccount(other, SecretKeyCredential.Randomized));
             web.Service.Scores.Add(new JObject { ["pid"] = other.PublicId, ["name"] = "Olga", ["type"] = "beach_alltime2", ["score"] = 81.5 });
             web.Service.Scores.Add(new JObject { ["pid"] = other.PublicId, ["name"] = "Olga", ["type"] = "league2_weekly", ["score"] = 420 });
-            web.StartClient(data);
+            web.StartClient();
 
             Dir.mm.ShowPlayerInfoMenu(other.PublicId);
             var menu = (PlayerInfoMenuController)Dir.mm.playerInfoMenu;

@@ -14,18 +14,13 @@ namespace Tests
     public class GameStartTests : IDisposable
     {
         readonly WebServiceScene web = new WebServiceScene();
-        readonly string data = Path.Combine(Path.GetTempPath(), "javelin-test-" + Guid.NewGuid().ToString("N"));
 
-        public void Dispose()
-        {
-            web.Dispose();
-            if (Directory.Exists(data)) Directory.Delete(data, true);
-        }
+        public void Dispose() => web.Dispose();
 
         [Fact]
         public void Client_StartsToTheStartMenu_WithItsTexts()
         {
-            web.StartClient(data);
+            web.StartClient();
 
             var menu = (StartMenuController)Dir.mm.startMenu;
             Assert.True(menu.welcomeText.gameObject.activeInHierarchy);
@@ -39,7 +34,7 @@ namespace Tests
         public void Server_WithoutNetAddress_Quits()
         {
             string host = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Host.exe");
-            var server = Process.Start(new ProcessStartInfo("mono", $"\"{host}\" server --webservice {web.EndPoint} --appkey {AppKey} --data \"{data}\"")
+            var server = Process.Start(new ProcessStartInfo("mono", $"\"{host}\" server --webservice {web.EndPoint} --appkey {AppKey} --data \"{web.Data}\"")
             {
                 UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true
             });
@@ -54,7 +49,7 @@ namespace Tests
         {
             int port = FreePort();
             string host = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Host.exe");
-            var server = Process.Start(new ProcessStartInfo("mono", $"\"{host}\" server -netaddress 127.0.0.1 -netport {port} --webservice {web.EndPoint} --appkey {AppKey} --data \"{data}\"")
+            var server = Process.Start(new ProcessStartInfo("mono", $"\"{host}\" server -netaddress 127.0.0.1 -netport {port} --webservice {web.EndPoint} --appkey {AppKey} --data \"{web.Data}\"")
             {
                 UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true
             });

@@ -11,26 +11,21 @@ namespace Tests
     public class SideSceneTests : IDisposable
     {
         readonly WebServiceScene web = new WebServiceScene();
-        readonly string data = Path.Combine(Path.GetTempPath(), "javelin-test-" + Guid.NewGuid().ToString("N"));
 
-        public void Dispose()
-        {
-            web.Dispose();
-            if (Directory.Exists(data)) Directory.Delete(data, true);
-        }
+        public void Dispose() => web.Dispose();
 
         [Fact]
         public void Splash_StopsTime_AndAClickSavesAScreenshot()
         {
             NewPlayerProcess();
-            Application.persistentDataPath = Directory.CreateDirectory(data).FullName;
+            Application.persistentDataPath = Directory.CreateDirectory(web.Data).FullName;
             Host.Scenes.BuildSplash();
             Type("wait 1");
             Assert.Equal(0f, Time.timeScale);
-            Assert.False(File.Exists(Path.Combine(data, "screenshot.png")));
+            Assert.False(File.Exists(Path.Combine(web.Data, "screenshot.png")));
 
             Type("click");
-            Assert.True(File.Exists(Path.Combine(data, "screenshot.png")));
+            Assert.True(File.Exists(Path.Combine(web.Data, "screenshot.png")));
         }
 
         [Fact]
@@ -55,7 +50,7 @@ namespace Tests
         public void AccountManagerTest_CopiesAndDestroysThePrefab_WithoutAnError()
         {
             NewPlayerProcess();
-            Application.persistentDataPath = data;
+            Application.persistentDataPath = web.Data;
             var errors = new StringWriter();
             TextWriter stderr = Console.Error;
             Console.SetError(errors);

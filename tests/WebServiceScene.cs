@@ -23,6 +23,9 @@ namespace Tests
         public readonly WebScores Scores;
         public readonly string EndPoint;
 
+        /// <summary>A persistent data folder for a client of this test, deleted with the scene.</summary>
+        public readonly string Data = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "javelin-test-" + Guid.NewGuid().ToString("N"));
+
         public WebServiceScene()
         {
             EngineLoop.Reset();
@@ -49,10 +52,10 @@ namespace Tests
         }
 
         /// <summary>The client scene started on the data folder as a new process would, run to its start menu (and its session).</summary>
-        public void StartClient(string data, bool session = true)
+        public void StartClient(bool session = true)
         {
             NewPlayerProcess();
-            Application.persistentDataPath = data;
+            Application.persistentDataPath = Data;
             PlayerPrefs.Reload();
             Resources.Folder = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources");
             Host.Scenes.BuildClient(new Host.Settings { WebService = EndPoint, AppKey = AppKey });
@@ -105,6 +108,10 @@ namespace Tests
             }
         }
 
-        public void Dispose() => Service.Stop();
+        public void Dispose()
+        {
+            Service.Stop();
+            if (System.IO.Directory.Exists(Data)) System.IO.Directory.Delete(Data, true);
+        }
     }
 }
