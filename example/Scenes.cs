@@ -53,6 +53,8 @@ namespace Host
             purchases.coinPacks.Add(new PurchaseManager.CoinPack { productId = "coins_1000", coins = 1000 });
             purchases.coinPacks.Add(new PurchaseManager.CoinPack { productId = "coins_10000", coins = 10000 });
             game.AddComponent<AchievementsManager>();
+            foreach (float target in new[] { 100f, 1000f, 5000f })
+                Child(game, "SuperSkillAchievement" + target, Vector3.zero).AddComponent<SuperSkillAchievement>().superSkillTarget = target;
             game.AddComponent<JavelinRules>();
             game.AddComponent<WebScores>();
             Configure(game.GetComponent<WebScores>(), settings);
@@ -69,6 +71,9 @@ namespace Host
             menus.redGradient = new TMPro.VertexGradient(Color.red);
             menus.startMenuPrefab.welcomeText.text = "Welcome to the javelin stadium!";
             menus.startMenuPrefab.totalText.text = "Today's total";
+            // The coins show in the start menus and in the menu that pays a buy-in.
+            foreach (MenuController menu in new MenuController[] { menus.startMenuPrefab, menus.onlineStartMenuPrefab, menus.enterOnlineCompetitionMenuPrefab })
+                Fill(Child(menu.gameObject, "Coins", Vector3.zero).AddComponent<PlayerCoinsCounterField>());
             LanguageMenuController languages = menus.languageMenuPrefab;
             (languages.langFrench, languages.langSpanish, languages.langRussian, languages.langPortuguese) = ("Français", "Español", "Русский", "Português");
             menus.superSkillInfoMenuPrefab.calculationRowPrefab.factor.format = "F2";

@@ -85,6 +85,14 @@ public class HighScoreManager : MonoBehaviour {
 	/// Takes a final score of the player's own throw into the day's and the week's totals.
 	/// </summary>
 	public void OnOwnFinalScore(float score) {
+		// The targets compare with the standings as this throw leaves them: a copy, as the server
+		// sends the throw's own entry later.
+		var standings = new OurHighScoreList(CurrentOnlineTop.listName);
+		standings.Entries.AddRange(CurrentOnlineTop.Entries);
+		standings.Add(EntryId, Dir.acco.PublicName, standings.listName, score, null, null);
+		foreach (ThrowTarget target in throwTargets) {
+			target.TargetHighScoreList = standings;
+		}
 		TargetsImproved = System.Array.Exists(throwTargets, t => t.Improved);
 		TargetsProgressed = System.Array.Exists(throwTargets, t => t.Progressed);
 		TodaysBestResult = Mathf.Max(TodaysBestResult, score);

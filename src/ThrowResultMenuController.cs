@@ -1,16 +1,21 @@
+using System.Linq;
 using UnityEngine;
 using TMPro;
 
 /// <summary>
-/// The last throw's result and the player's best.
+/// The last throw's result, the player's best and the text of the throw target of the highest
+/// priority.
 /// </summary>
 public class ThrowResultMenuController : MenuController {
 	public TextMeshProUGUI resultText;
 	public TextMeshProUGUI bestText;
+	public TextMeshProUGUI targetText;
 
 	void OnEnable() {
 		resultText.text = OurTools.Translate("Result_N m", Dir.rules.FinalScore.ToString("F2"));
 		bestText.text = OurTools.Translate("Result_Best N m", Dir.hsm.AlltimeBestResult.ToString("F2"));
+		ThrowTarget top = Dir.hsm.throwTargets.OrderByDescending(t => t.Priority).FirstOrDefault();
+		targetText.text = top != null ? top.TranslatedText : string.Empty;
 	}
 
 	public void Continue() {

@@ -123,11 +123,14 @@ namespace Tests
             Assert.Contains(golden.equipmentId, Dir.acco.EnabledEquipment);
             Assert.True(Open(Dir.mm.superSkillInfoMenu));
 
-            Dir.acco.OwnedEquipment.Remove(golden.equipmentId);
-            Dir.acco.EnabledEquipment.Remove(golden.equipmentId);
+            System.IO.File.Delete(System.IO.Path.Combine(web.Data, "player.json"));
+            web.StartClient();
+            golden = Dir.gm.incentiveEquipment[0];
+            Assert.DoesNotContain(golden.equipmentId, Dir.acco.OwnedEquipment.Keys);
+            int coins = Dir.acco.SafeCoins;
             Dir.mm.ShowIncentiveEquipmentMenu(golden);
             Type("wait 2", "click WatchAd", "wait 1");
-            Assert.Equal(500, Dir.acco.SafeCoins);
+            Assert.Equal(coins, Dir.acco.SafeCoins);
             Assert.Contains(golden.equipmentId, Dir.acco.EnabledEquipment);
         }
 

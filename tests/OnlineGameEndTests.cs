@@ -18,7 +18,7 @@ namespace Tests
         bool Synced => Dir.acco.lastSyncState != null && Dir.acco.lastSyncState.ChangesTo(Dir.acco) == null;
 
         [Fact]
-        public void FinishedMenu_ShowsThePodium_AndItsContinuePaysThePrizeAndTheBonus()
+        public void FinishedMenu_ShowsThePodium_AndItsContinuePaysThePrizeAndTheBonus_WhichTheOnlineStartMenuAnnounces()
         {
             scene.EnterStarter();
             scene.PlayToTheEnd();
@@ -34,18 +34,29 @@ namespace Tests
             Assert.Equal(coins + prize, Dir.acco.SafeCoins);
             Assert.True(Dir.acco.SuperSkill > superSkill);
             scene.Until(() => Synced);
+
+            scene.Local("wait 1", "key Escape");
+            scene.Until(() => Dir.mm.IsMenuEnabled(Dir.mm.onlineStartMenu));
+            scene.Local("wait 2");
+            var online = (OnlineStartMenuController)Dir.mm.onlineStartMenu;
+            Assert.Equal((Dir.acco.SafeCoins.ToString(), "+" + prize), (online.GetComponentInChildren<PlayerCoinsCounterField>().text.text, online.earningsText.text));
         }
 
         [Fact]
-        public void Flow_GoesThroughItsMenusToTheOnlineStartMenu_WithTheNewLeaguesNoticeOnce_AndTheStartMenuShowsTheDaysTotalAndStandings_AndTheNextCompetitionStartsClean()
+        public void Flow_GoesThroughItsMenusToTheOnlineStartMenu_WithTheAchievementsAndTheNewLeaguesNoticeOnce_AndTheStartMenuShowsTheDaysTotalAndStandings_AndTheNextCompetitionStartsClean()
         {
-            scene.EnterStarter();
+            scene.EnterStarter(localDelay: 6);
+            Assert.Equal(Dir.acco.PublicId, Dir.ncs.players.Last());
             NetworkCompetitionState first = Dir.ncs;
             Dir.acco.ABPoints = 3;
             Dir.acco.RankingLeague = 2;
             Dir.acco.SetSuperSkillBonus(Dir.gm.Now.AddDays(-1), 2000f, true);
             scene.PlayToTheEnd();
 
+            Assert.True(Dir.mm.IsMenuEnabled(Dir.mm.achievementsMenu));
+            Assert.StartsWith("Super skill 100: 100 %\nSuper skill 1,000: 100 %\nSuper skill 5,000: ", Texts(Dir.mm.achievementsMenu).Single());
+            scene.Local("click Continue");
+            Assert.True(Dir.mm.IsMenuEnabled(Dir.mm.onlineGameFinishedMenu));
             Dir.gm.askRatingAfterThrows = 1;
             scene.Local("click Continue");
             Assert.True(Dir.mm.IsMenuEnabled(Dir.mm.askRatingMenu));

@@ -38,6 +38,17 @@ namespace Tests
         }
 
         [Fact]
+        public void ThrowTargets_ABetterOwnThrowProgresses_AWorseOneDoesNot()
+        {
+            scene.EnterStarter();
+            var progress = new System.Collections.Generic.List<bool>();
+            scene.PlayToTheEnd((local, result) => { if (local) progress.Add(Dir.hsm.TargetsProgressed || Dir.hsm.TargetsImproved); }, localTapPairs: new[] { 3, 4, 3 });
+
+            Assert.Equal(new[] { true, false }, progress.Skip(1));
+            Assert.Equal(Dir.ncs.players.Count, Dir.hsm.CurrentOnlineTop.Count);
+        }
+
+        [Fact]
         public void Throw_ScoresWhereTheJavelinTipLands_PastTheLine()
         {
             scene.EnterStarter();

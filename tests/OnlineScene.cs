@@ -146,17 +146,20 @@ namespace Tests
             return Dir.ncs.throwResults[turn].result;
         }
 
-        /// <summary>Plays the three rounds (by default the local player's runs are longer) to the finished menu; each turn played is told whose it was and its result.</summary>
-        public void PlayToTheEnd(Action<bool, float> turnPlayed = null, int localTapPairs = 4, int otherTapPairs = 3)
+        /// <summary>
+        /// Plays the three rounds (by default the local player's runs, 4 tap pairs, are longer; or the pairs of each local run) to the
+        /// finished menu, or the achievements menu before it; each turn played is told whose it was and its result.
+        /// </summary>
+        public void PlayToTheEnd(Action<bool, float> turnPlayed = null, int[] localTapPairs = null, int otherTapPairs = 3)
         {
-            while (Dir.ncs.throwResults.Count < Dir.ncs.players.Count * 3)
+            for (int localRuns = 0; Dir.ncs.throwResults.Count < Dir.ncs.players.Count * 3;)
             {
                 bool local = LocalsTurn;
-                float result = PlayTurn(local ? localTapPairs : otherTapPairs);
+                float result = PlayTurn(local ? localTapPairs?[localRuns++] ?? 4 : otherTapPairs);
                 turnPlayed?.Invoke(local, result);
                 if (Dir.mm.IsMenuEnabled(Dir.mm.onlineStandingsMenu)) Local("click Continue");
             }
-            Until(() => Dir.mm.IsMenuEnabled(Dir.mm.onlineGameFinishedMenu));
+            Until(() => Dir.mm.IsMenuEnabled(Dir.mm.onlineGameFinishedMenu) || Dir.mm.IsMenuEnabled(Dir.mm.achievementsMenu));
         }
 
         public bool LocalsTurn => Dir.ncs.TurnActivePlayer == Dir.acco.PublicId;

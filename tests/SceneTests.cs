@@ -127,7 +127,7 @@ namespace Tests
             var item = Dir.hud.consumableItems.GetComponentInChildren<HUDConsumableItemController>();
             Assert.Same(drink, item.Equipment);
             Assert.Equal(1f, item.equipmentVisu.color.a);
-            scene.PlayToTheEnd((local, result) => { if (local) Assert.Equal(0f, Dir.hud.consumableItems.GetComponentInChildren<HUDConsumableItemController>().equipmentVisu.color.a); }, localTapPairs: 6, otherTapPairs: 4);
+            scene.PlayToTheEnd((local, result) => { if (local) Assert.Equal(0f, Dir.hud.consumableItems.GetComponentInChildren<HUDConsumableItemController>().equipmentVisu.color.a); }, localTapPairs: new[] { 6, 6, 6 }, otherTapPairs: 4);
 
             for (int tries = 0; !Dir.mm.IsMenuEnabled(Dir.mm.onlineStartMenu) && tries < 10; tries++) scene.Local("key Escape", "wait 1");
             scene.Local("click StarterGame", "wait 1", "click Enter");
@@ -145,6 +145,7 @@ namespace Tests
             Assert.True(atScore.x > 20 && atScore.particles.Length > 0, $"{atScore.x} {atScore.particles.Length}");
             Assert.All(atScore.particles, p => Assert.InRange(p.position.x, atScore.x - 6, atScore.x + 6));
             scene.Until(() => Dir.mm.IsMenuEnabled(Dir.mm.throwResultMenu));
+            Assert.Equal("You passed " + next.Entry.playerName + "! Now 1.", ((ThrowResultMenuController)Dir.mm.throwResultMenu).targetText.text);
         }
     }
 }

@@ -45,6 +45,9 @@ namespace WebService
         /// <summary>Scores as the fetch answers them: pid, name, type, score and data.</summary>
         public readonly List<JObject> Scores = new List<JObject>();
 
+        /// <summary>A JSON array of further scores, read at each score fetch; null for none.</summary>
+        public string ScoresFile;
+
         /// <summary>The addresses a password reset mail went to.</summary>
         public readonly List<string> ResetMails = new List<string>();
 
@@ -348,9 +351,10 @@ namespace WebService
             Check(f, f["filters"]);
             var filters = (JArray)Parse(f["filters"] ?? "[]");
             bool Matches(JToken values, JToken value) => values == null || values.Any(v => (string)v == (string)value);
+            IEnumerable<JObject> all = ScoresFile == null ? Scores : Scores.Concat(JArray.Parse(File.ReadAllText(ScoresFile)).Cast<JObject>());
             return new JObject
             {
-                ["scores"] = new JArray(Scores.Where(s => filters.Any(flt => Matches(flt["pids"], s["pid"]) && Matches(flt["types"], s["type"]))))
+                ["scores"] = new JArray(all.Where(s => filters.Any(flt => Matches(flt["pids"], s["pid"]) && Matches(flt["types"], s["type"]))))
             };
         }
     }
@@ -359,7 +363,8 @@ namespace WebService
     {
         /// <summary>
         /// WebService PORT APPKEY [OLDEST_CLIENT_VERSION] [SCORES_FILE]: serves until the process is
-        /// ended. The scores file is a JSON array of scores as the fetch answers them; "-" skips an argument.
+        /// ended. The scores file is a JSON array of scores as the fetch answers them, read at each fetch;
+        /// "-" skips an argument.
         /// </summary>
         public static int Main(string[] args)
         {
@@ -370,7 +375,7 @@ namespace WebService
             }
             var service = new WebService(port, args[1]);
             if (args.Length > 2 && args[2] != "-") service.OldestClientVersion = Version.Parse(args[2]);
-            if (args.Length > 3) service.Scores.AddRange(JArray.Parse(File.ReadAllText(args[3])).Cast<JObject>());
+            if (args.Length > 3) service.ScoresFile = args[3];
             service.Start();
             Console.WriteLine("Web service stand-in listening on http://127.0.0.1:" + port + "/");
             Thread.Sleep(Timeout.Infinite);
