@@ -74,6 +74,10 @@ namespace Host
             // The coins show in the start menus and in the menu that pays a buy-in.
             foreach (MenuController menu in new MenuController[] { menus.startMenuPrefab, menus.onlineStartMenuPrefab, menus.enterOnlineCompetitionMenuPrefab })
                 Fill(Child(menu.gameObject, "Coins", Vector3.zero).AddComponent<PlayerCoinsCounterField>());
+            // A gain is announced by the earnings text's animation and a clink (the start menu plays its own).
+            menus.startMenuPrefab.earningsText.gameObject.AddComponent<Animator>();
+            menus.onlineStartMenuPrefab.earningsText.gameObject.AddComponent<Animator>();
+            menus.startMenuPrefab.gameObject.AddComponent<AudioSource>();
             LanguageMenuController languages = menus.languageMenuPrefab;
             (languages.langFrench, languages.langSpanish, languages.langRussian, languages.langPortuguese) = ("Français", "Español", "Русский", "Português");
             menus.superSkillInfoMenuPrefab.calculationRowPrefab.factor.format = "F2";

@@ -4,7 +4,7 @@ using TMPro;
 
 /// <summary>
 /// The last throw's result, the player's best and the text of the throw target of the highest
-/// priority.
+/// priority among those with an entry to compare with.
 /// </summary>
 public class ThrowResultMenuController : MenuController {
 	public TextMeshProUGUI resultText;
@@ -14,7 +14,7 @@ public class ThrowResultMenuController : MenuController {
 	void OnEnable() {
 		resultText.text = OurTools.Translate("Result_N m", Dir.rules.FinalScore.ToString("F2"));
 		bestText.text = OurTools.Translate("Result_Best N m", Dir.hsm.AlltimeBestResult.ToString("F2"));
-		ThrowTarget top = Dir.hsm.throwTargets.OrderByDescending(t => t.Priority).FirstOrDefault();
+		ThrowTarget top = Dir.hsm.throwTargets.Where(t => t.Entry != null).OrderByDescending(t => t.Priority).FirstOrDefault();
 		targetText.text = top != null ? top.TranslatedText : string.Empty;
 	}
 

@@ -156,6 +156,15 @@ namespace Tests
         }
 
         [Fact]
+        public void ThrowResult_WithNoStandings_ShowsNoTargetText()
+        {
+            web.StartClient();
+            Dir.mm.ShowThrowResultMenu();
+            Type("wait 1");
+            Assert.Equal("", ((ThrowResultMenuController)Dir.mm.throwResultMenu).targetText.text);
+        }
+
+        [Fact]
         public void PlayerInfo_ShowsAnotherPlayersDaysAndRecordsFromTheService_AndGoesBack()
         {
             var other = new WebAccountCore { PublicName = "Olga" };

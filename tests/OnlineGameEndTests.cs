@@ -39,7 +39,8 @@ namespace Tests
             scene.Until(() => Dir.mm.IsMenuEnabled(Dir.mm.onlineStartMenu));
             scene.Local("wait 2");
             var online = (OnlineStartMenuController)Dir.mm.onlineStartMenu;
-            Assert.Equal((Dir.acco.SafeCoins.ToString(), "+" + prize), (online.GetComponentInChildren<PlayerCoinsCounterField>().text.text, online.earningsText.text));
+            Assert.Equal((Dir.acco.SafeCoins.ToString(), "+" + prize, "OnlineEarningsTextAnimation"),
+                (online.GetComponentInChildren<PlayerCoinsCounterField>().text.text, online.earningsText.text, online.earningsText.GetComponent<Animator>().CurrentState));
         }
 
         [Fact]
