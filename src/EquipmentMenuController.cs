@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -6,6 +7,7 @@ public class EquipmentMenuController : MenuController
 {
     public MenuEquipmentRowController equipmentRowPrefab;
     public VerticalLayoutGroup rowsContainer;
+    List<GameObject> rows = new List<GameObject>();
 
     public void Continue()
     {
@@ -51,6 +53,9 @@ public class EquipmentMenuController : MenuController
         // Sorts the shared shop list in place by cost, cheapest first. For costs 100 and 250 the
         // comparer returns -150, so the 100 item comes first.
         Dir.gm.shopEquipment.Sort((JavelinEquipment x, JavelinEquipment y) => { return x.costCoins - y.costCoins; });
+        for (int i = 0; i < rows.Count; ++i)
+            Destroy(rows[i]);
+        rows.Clear();
         for (int i = 0; i < Dir.gm.shopEquipment.Count; ++i)
         {
             // Each clone is activated explicitly because the prefab is deactivated below.
@@ -58,6 +63,7 @@ public class EquipmentMenuController : MenuController
             row.gameObject.SetActive(true);
             row.Equipment = Dir.gm.shopEquipment[i];
             row.transform.SetParent(rowsContainer.transform);
+            rows.Add(row.gameObject);
         }
         equipmentRowPrefab.gameObject.SetActive(false);
         rowsContainer.gameObject.SetActive(true);

@@ -77,7 +77,7 @@ public abstract class GameController : UnityEngine.MonoBehaviour
 			float lastSSBits = Dir.acco.GetSuperSkillBonus(Dir.gm.Now, Dir.gm.Now, true);
 			// Two triggers: a first flip once the bonus reaches 50 while no flip is recorded yet,
 			// or a rise of 30 since the last flip. Only runs when server time is known.
-			if (Dir.gm.ServerTime.HasValue && ((Dir.acco.LastIncentiveFlipSSB == 0.0f && lastSSBits >= 50) || (lastSSBits - Dir.acco.LastIncentiveFlipSSB) >= 30)) {
+			if (Dir.gm.ServerTime.HasValue && ((Dir.acco.LastIncentiveFlipSSB == 0.0f && lastSSBits >= 50) || (Dir.acco.LastIncentiveFlipSSB != 0.0f && lastSSBits - Dir.acco.LastIncentiveFlipSSB >= 30))) {
 				// Recorded before the random roll, so a failed roll still consumes this milestone.
 				Dir.acco.LastIncentiveFlipSSB = lastSSBits;
 				// The offer is forced when more than 600 seconds of real time have passed since

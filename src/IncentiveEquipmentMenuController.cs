@@ -31,6 +31,7 @@ public class IncentiveEquipmentMenuController : MenuController
         Dir.adm.VideoShownHandlers += OnVideoFinished;
         Dir.adm.VideoShowFailedHandlers += OnVideoFailed;
         videoButton.interactable = false;
+        videoStarted = false;
         base.ActivateWindow();
         StartCoroutine(UpdateVideoButtonStateRoutine());
     }
@@ -143,7 +144,7 @@ public class IncentiveEquipmentMenuController : MenuController
     {
         GameAnalytics.NewDesignEvent("IncentiveEquipmentMenu:WatchAd:" + Equipment.equipmentId);
         Dir.adm.ShowRewardVideo();
-        // Once a video has started, the poller never re-enables the button.
+        // Once a video has started, the poller does not re-enable the button until the window opens again.
         videoStarted = true;
         videoButton.interactable = false;
     }

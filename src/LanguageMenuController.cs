@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using System.Collections.Generic;
 using GameAnalyticsSDK;
 
 public class LanguageMenuController : MenuController
@@ -12,12 +13,14 @@ public class LanguageMenuController : MenuController
     public string langPortuguese;
 
     public VerticalLayoutGroup rowsContainer;
+    List<GameObject> rows = new List<GameObject>();
 
     private LanguageRowController AddRow()
     {
         var row = Instantiate(languageRowPrefab);
         row.transform.SetParent(rowsContainer.transform);
         row.gameObject.SetActive(true);
+        rows.Add(row.gameObject);
         return row;
     }
 
@@ -28,6 +31,9 @@ public class LanguageMenuController : MenuController
     /// </summary>
     public override void ActivateWindow()
     {
+        for (int i = 0; i < rows.Count; i++)
+            Destroy(rows[i]);
+        rows.Clear();
         var row = AddRow();
         row.languageSelectors[0].SetLanguage("en", "gb", "English");
         row.languageSelectors[1].SetLanguage("fi", "fi", "Suomi");

@@ -390,7 +390,7 @@ public class OnlineGameController : GameController
 
         while(turnNumber == TurnNumber && CurrentState == OnlineGameState.Playing)
         {
-            string simulatingPlayer = Dir.ncs.GetSimulatingPlayer(turnNumber);
+            string simulatingPlayer = Dir.ncs == null ? null : Dir.ncs.GetSimulatingPlayer(turnNumber);
 
             if(Dir.ncs == null) {
                 // Game finished
@@ -926,6 +926,7 @@ public class OnlineGameController : GameController
         else {
             resultsShown = false;
             topsShown = false;
+            GameFinished = false;
             Dir.mm.ShowOnlineGameStartsMenu();
             Dir.am.OnAccountUpdated(Dir.acco);
         }

@@ -164,9 +164,7 @@ public class PlayerInfoMenuController : MenuController
 
         flagVisu.sprite = PhocaFlags.GetCountryFlagSprite(acco.CountryCode);
 
-        // The container is only ever hidden here, never shown again by this class.
-        if (acco.RankingLeague == 0)
-            leagueInfoContainer.SetActive(false);
+        leagueInfoContainer.SetActive(acco.RankingLeague != 0);
         leagueNameText.text = Dir.hsm.GetLeagueName(acco.RankingLeague);
         leagueAchievementText.text = string.Empty;
 
@@ -186,6 +184,8 @@ public class PlayerInfoMenuController : MenuController
         if (acco.SuperSkill == 0f)
             superSkillCalculationContainer.SetActive(false);
 
+        for (int i = 0; i < calculationRows.Count; i++)
+            Destroy(calculationRows[i].gameObject);
         calculationRows.Clear();
         DateTime t = Dir.gm.Now;
         DateTime now = Dir.gm.Now;
@@ -205,9 +205,7 @@ public class PlayerInfoMenuController : MenuController
             }
         }
 
-        // After the loop t already lies seven days back; this moves it to eight days back for the
-        // older total.
-        t = t.AddDays(-1);
+        // After the loop t already lies seven days back, the day before the last row's.
         oldSuperskill = acco.GetTotalSuperSkill(t, now);
         if (oldSuperskill > 0f)
         {

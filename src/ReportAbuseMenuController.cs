@@ -105,9 +105,10 @@ public class ReportAbuseMenuController : MenuController
 		// Surrounding context is gathered only when the reported message is still in the live chat
 		// list; otherwise a single highlighted row is shown and no context is sent.
 		if (ncs != null && ncs.consoleMessages.Contains(ReportedMessage)) {
-			// Shows at most the last five messages, e.g. 12 messages gives indices 7 to 11; with
-			// fewer than five, all are shown.
-			for (int i = Mathf.Max(ncs.consoleMessages.Count - 5, 0); i < ncs.consoleMessages.Count; i++) {
+			// Shows at most five messages: the last five, e.g. 12 messages gives indices 7 to 11, or,
+			// when the reported one is older, it and the four after it; with fewer than five, all are shown.
+			int first = Mathf.Max(Mathf.Min(ncs.consoleMessages.Count - 5, ncs.consoleMessages.IndexOf(ReportedMessage)), 0);
+			for (int i = first; i < Mathf.Min(first + 5, ncs.consoleMessages.Count); i++) {
 				ConsoleMessageRowController row = Instantiate(rowPrefab);
 				row.gameObject.SetActive(true);
 				row.SetRow(ncs.consoleMessages[i]);

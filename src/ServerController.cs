@@ -910,7 +910,7 @@ public class ServerController : Singleton<ServerController> {
 				}
 			}
 			if (Dir.acco.HasEffectiveCredentials()) {
-				if (Dir.acco.ActiveSession == null || (DateTime.Now - Dir.acco.ActiveSession.ValidTo).TotalSeconds < 300) {
+				if (Dir.acco.ActiveSession == null || (Dir.acco.ActiveSession.ValidTo - DateTime.Now).TotalSeconds < 300) {
 					ElriNex.LoginRequest loginRequest = ElriNex.WebAccounts.Instance.Login(
 						Dir.acco, Dir.acco.effectiveCredentials[0], null, null
 					);
@@ -1065,7 +1065,7 @@ public class ServerController : Singleton<ServerController> {
 	#region client action handling
 	
 	private bool CheckChangeRequestBasics(JavelinNetworkPlayer player, NetworkCompetitionState comp, int turnNumber) {
-		if (comp.turnState.turnNum != turnNumber) {
+		if (comp == null || comp.turnState.turnNum != turnNumber) {
 			return false;
 		}
 		if (comp.turnState.simulatingPlayer != player.info.publicId) {
@@ -1193,7 +1193,7 @@ public class ServerController : Singleton<ServerController> {
 	#region server state changes
 	private void AddThrowResult(NetworkCompetitionState comp, float resultDistance) {
 		ThrowResultState trs = new ThrowResultState {
-			playerNum = (byte) (comp.turnState.turnNum % comp.players.Count),
+			playerNum = (byte) (comp.throwResults.Count % comp.players.Count),
 			result = (resultDistance)
 		};
 		comp.throwResults.Add(trs);

@@ -104,14 +104,17 @@ public class Share : Singleton<Share>
             return false;
         }
 
-        AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-        AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject>("currentActivity");
+        using (AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+        {
+            AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject>("currentActivity");
 
-        AndroidJavaObject obj = new AndroidJavaObject("com.selsaren.share.Share", jo);
-
-        // Returns true once the Java call is made. That does not mean the user completed the
-        // share.
-        obj.Call("LaunchShare", title, subject, fullpath, bodytext);
+            using (AndroidJavaObject obj = new AndroidJavaObject("com.selsaren.share.Share", jo))
+            {
+                // Returns true once the Java call is made. That does not mean the user completed the
+                // share.
+                obj.Call("LaunchShare", title, subject, fullpath, bodytext);
+            }
+        }
 
         return true;
     }

@@ -122,6 +122,7 @@ public class StartMenuController : MenuController {
         targetText.colorGradient = Dir.mm.greenGradient;
       } else {
         targetText.text = OurTools.Translate("Start_N. best total this week", (weeklyRank + 1).ToString());
+        targetText.colorGradient = Dir.mm.whiteGradient;
       }
     }
     UpdateShopButtonText();

@@ -56,6 +56,9 @@ public class SuperSkillInfoMenuController : MenuController {
   }
   
   void SetMenu() {
+    for (int i = 0; i < calculationRows.Count; i++) {
+      Destroy(calculationRows[i].gameObject);
+    }
     calculationRows.Clear();
     calculationRowPrefab.gameObject.SetActive(false);
     DateTime datePointer = Dir.gm.Now;
@@ -74,7 +77,7 @@ public class SuperSkillInfoMenuController : MenuController {
       row.gameObject.SetActive(true);
       calculationRows.Add(row);
     }
-    datePointer = datePointer.AddDays(-1);
+    // The loop leaves the pointer on the day before the last one it went over.
     oldSuperskill = Dir.acco.GetTotalSuperSkill(datePointer, today);
     if (oldSuperskill > 0) {
       // Reparenting away and back moves the row to the last child, below the day rows just added.

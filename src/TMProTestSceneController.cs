@@ -174,6 +174,11 @@ public class TMProTestSceneController : MonoBehaviour
             yield return true;
         }
 
+        Time.timeScale = 1;
+        foreach (var audioSource in audioSources)
+        {
+            audioSource.pitch = 1f;
+        }
         VignettingEffect.enabled = false;
     }
     #endregion

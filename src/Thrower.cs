@@ -777,13 +777,15 @@ public class Thrower : MonoBehaviour2D
 				}
 			}
 			
+			// With no recorded taps the run's start stands for the last tap.
+			float lastTapTime = simulationTapIndex > 0 ? simulatedThrow.tapTimes[simulationTapIndex - 1] : 0f;
 			if (!simulationThrowbuttonPressed)
 			{
 				float delta = Mathf.Abs(transform.position.x - Dir.lev.ThrowStartLine.transform.position.x - simulatedThrow.aimError);
 				float deltaNext = Mathf.Abs((transform.position.x + Rigid.velocity.x * Time.deltaTime) - Dir.lev.ThrowStartLine.transform.position.x - simulatedThrow.aimError);
 				// Press when the offset from the start line is closest to the recorded aim error.
 				// The fallback presses 1 s after the last recorded tap.
-				if (delta < deltaNext || (simulationTapIndex == simulatedThrow.tapTimes.Length && Time.time - runStartTime - simulatedThrow.tapTimes[simulationTapIndex - 1] > 1f))
+				if (delta < deltaNext || (simulationTapIndex == simulatedThrow.tapTimes.Length && Time.time - runStartTime - lastTapTime > 1f))
 				{
 					throwButtonPressed = true;
 					simulationThrowbuttonPressed = true;
@@ -796,7 +798,7 @@ public class Thrower : MonoBehaviour2D
 				float deltaNext = Mathf.Abs((transform.position.x + Rigid.velocity.x * Time.deltaTime) - simulatedThrow.throwPosition);
 				// Release at the recorded throw position, or 1.5 s after the last tap as a
 				// fallback.
-				if (delta < deltaNext || (simulationTapIndex == simulatedThrow.tapTimes.Length && Time.time - runStartTime - simulatedThrow.tapTimes[simulationTapIndex - 1] > 1.5f))
+				if (delta < deltaNext || (simulationTapIndex == simulatedThrow.tapTimes.Length && Time.time - runStartTime - lastTapTime > 1.5f))
 				{
 					throwButtonReleased = true;
 					simulationThrowbuttonReleased = true;

@@ -21,6 +21,13 @@ namespace Tests
 
         static string[] Texts(MenuController menu) => menu.GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text).ToArray();
 
+        /// <summary>The player info menu opened over the open menu, which it keeps, and left back to it.</summary>
+        static void ThroughThePlayerInfoMenu()
+        {
+            Dir.mm.ShowPlayerInfoMenu(Dir.acco.PublicId);
+            Type("wait 1", "click Continue", "wait 1");
+        }
+
         [Fact]
         public void UpdateNotice_OpensForAnObsoleteClient_OnceAndIsLeft()
         {
@@ -63,6 +70,8 @@ namespace Tests
             LanguageSelector[] selectors = Dir.mm.languageMenu.GetComponentsInChildren<LanguageSelector>().Where(s => s.gameObject.activeInHierarchy).ToArray();
             Assert.Equal(11, selectors.Length);
             Assert.All(selectors, s => Assert.NotNull(s.flag.sprite));
+            ThroughThePlayerInfoMenu();
+            Assert.Equal(11, Dir.mm.languageMenu.GetComponentsInChildren<LanguageSelector>().Count(s => s.gameObject.activeInHierarchy));
 
             Type("click ButtonPressed 2", "wait 1");
             Assert.True(Open(Dir.mm.settingsMenu));
@@ -88,6 +97,8 @@ namespace Tests
             Type("click Shop", "wait 1", "click Throwers", "wait 1");
             Assert.Equal("thrower_rookie: Owned\n", ((ThrowersMenuController)Dir.mm.throwersMenu).throwersText.text);
             Type("key Escape", "wait 1", "click Equipment", "wait 1");
+            Assert.Equal(new[] { "Energy drink", "50", "Spike shoes", "300", "Carbon javelin", "400" }, Texts(Dir.mm.equipmentMenu));
+            ThroughThePlayerInfoMenu();
             Assert.Equal(new[] { "Energy drink", "50", "Spike shoes", "300", "Carbon javelin", "400" }, Texts(Dir.mm.equipmentMenu));
         }
 
@@ -153,6 +164,8 @@ namespace Tests
             Assert.False(((SuperSkillInfoMenuController)Dir.mm.superSkillInfoMenu).olderTotalRow.activeSelf);
             Assert.Equal(Dir.acco.SuperSkill.ToString("F2"), ((SuperSkillInfoMenuController)Dir.mm.superSkillInfoMenu).superSkillText.text);
             Assert.Equal(286f, Dir.acco.SuperSkill, 2);
+            ThroughThePlayerInfoMenu();
+            Assert.Equal(3, Dir.mm.superSkillInfoMenu.GetComponentsInChildren<SuperSkillCalculationRowController>().Count(r => r.gameObject.activeInHierarchy));
         }
 
         [Fact]

@@ -104,7 +104,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Chat_ShowsOnBothConsoles_ThenExpires_AndAnEmptyLineSendsNothing()
+        public void Chat_ShowsOnBothConsoles_ThenExpires_AndAnEmptyLineSendsNothing_AndAReportedOlderLineIsSentInItsContext()
         {
             scene.EnterStarter();
             scene.PlayToTheEnd();
@@ -118,6 +118,14 @@ namespace Tests
             scene.Until(() => scene.Printed("chatMessage: well thrown"));
 
             scene.Until(() => !Texts(Dir.mm.onlineGameFinishedMenu).Contains("well thrown"), 40);
+
+            // A reported line with five newer ones after it is sent in its context.
+            for (int i = 1; i <= 6; i++) scene.Local("click OnChatButtonPressed", "type chatInputField line " + i, "click OnChatInputDone");
+            scene.Until(() => Dir.ncs.consoleMessages.Count == 6);
+            Dir.mm.ShowReportAbuseMenu(Dir.ncs.consoleMessages[0]);
+            scene.Local("wait 0.1", "click Report");
+            var report = (System.Collections.Generic.Dictionary<string, object>)((System.Collections.IList)Dir.acco.Data["abuseReports"])[0];
+            Assert.Equal(Enumerable.Range(1, 5).Select(i => Dir.acco.PublicId + ": line " + i), ((System.Collections.IEnumerable)report["context"]).Cast<string>());
         }
 
         [Fact]

@@ -74,6 +74,22 @@ namespace Tests
         }
 
         [Fact]
+        public void DroppedPlayersTurn_IsScoredZero_ForThatPlayer()
+        {
+            scene.EnterStarter();
+            if (!scene.LocalsTurn) scene.PlayTurn(3);
+            int turn = Dir.ncs.turnState.turnNum;
+            scene.KillOther();
+            scene.Until(() => Dir.ncs.consoleMessages.Any(m => m.msgType == ConsoleMessageType.Dropped));
+            scene.Local("wait 5.5");
+
+            scene.PlayTurn(4);
+            scene.Until(() => Dir.ncs.throwResults.Count > turn + 1, 20);
+
+            Assert.Equal((0f, (turn + 1) % 2), (Dir.ncs.throwResults[turn + 1].result, (int)Dir.ncs.throwResults[turn + 1].playerNum));
+        }
+
+        [Fact]
         public void PlayerWhoDoesNothing_TimesOut_ScoringZero()
         {
             scene.EnterStarter();

@@ -57,6 +57,9 @@ namespace Tests
         /// <summary>The dedicated server killed, and started again on its port.</summary>
         public void KillServer() => server.Kill();
 
+        /// <summary>The other client's process killed, as a player drops.</summary>
+        public void KillOther() => other.Kill();
+
         public void RestartServer() => server = Start(serverArguments);
 
         public bool Printed(string text)

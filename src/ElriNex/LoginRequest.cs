@@ -147,7 +147,10 @@ namespace ElriNex
             {
                 SLog.e("LoginRequest::HandleRequest - could not unpack session from server response " + WWWRequest.text + ".");
                 
-                Result = RequestResult.InvalidResponse;
+                if(Result == RequestResult.Ok)
+                {
+                    Result = RequestResult.InvalidResponse;
+                }
                 
                 InvokeCallback();
                 

@@ -206,7 +206,7 @@ namespace ElriNex
 
         protected bool HandleServerChanges(WebAccountCore localAccount, WebAccountCore serverAccount) 
         {
-            if (LocalAccount.lastSyncState != null && localAccount.lastSyncState.ChangesTo(localAccount) == null)
+            if (localAccount.lastSyncState != null && localAccount.lastSyncState.ChangesTo(localAccount) == null)
             {
                 // If there are no changes, then we can take the server state wholesale.
                 
