@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 
 using UnityEngine;
-using Object = UnityEngine.Object;
 
 namespace ElriNex
 {
@@ -16,7 +15,7 @@ namespace ElriNex
         {
             LocalAccount = localAccount;
             SyncState = new WebAccountCore(localAccount);
-            Cred = cred; ;
+            Cred = cred;
             Callback = callback;
             LocalObjref = localObjref;
             
@@ -134,7 +133,7 @@ namespace ElriNex
             // by another client.
             if(ResponseObject.ContainsKey("account")) 
             {
-                ServerAccount = ResponseObject.ContainsKey("account") ? WebAccountCore.Unpack((Dictionary<string, object>)ResponseObject["account"]) : null;
+                ServerAccount = WebAccountCore.Unpack((Dictionary<string, object>)ResponseObject["account"]);
                 
                 if(ServerAccount == null) 
                 {
@@ -152,11 +151,7 @@ namespace ElriNex
 
                 if(changes != null)
                 {
-                    if (LocalAccount.CombineServerState(ServerAccount))
-                    {
-                    
-                    }
-                    else
+                    if (!LocalAccount.CombineServerState(ServerAccount))
                     {
                         SLog.e("AccountCreateRequest::HandleRequest - LocalAccount did not combine changes from server. Reporting ClientError.");
                         

@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 
-using Object = UnityEngine.Object;
-
 namespace ElriNex
 {
 

@@ -121,13 +121,9 @@ namespace ElriNex {
     protected IEnumerator SerializeSentObject(object sentObject) {
       SentObject = null;
       int workId = Serializations.AsyncSerMJ (sentObject);
-      float waitStartTime = Time.realtimeSinceStartup;
       // Serialization runs asynchronously; this yields once per frame until it finishes. The
       // finalized result may be null on failure.
       while (Serializations.IsSerializing (workId)) {
-        if (Time.realtimeSinceStartup - waitStartTime > 1.0F) {
-          waitStartTime = Time.realtimeSinceStartup;
-        }
         yield return true;
       }
       SentObject = Serializations.FinalizeSer (workId);
@@ -148,11 +144,7 @@ namespace ElriNex {
         yield break;
       }
       int workId = Serializations.AsyncDesMJ(response);
-      float waitStartTime = Time.realtimeSinceStartup;
       while (Serializations.IsDeserializing(workId)) {
-        if (Time.realtimeSinceStartup - waitStartTime > 1.0F) {
-          waitStartTime = Time.realtimeSinceStartup;
-        }
         yield return true;
       }
       // A top-level value that is not a dictionary also ends as InvalidResponse.
