@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-// Deprecated
+/// Deprecated
 /// </summary>
-public class Gstoolkit : MonoBehaviour {
+public class GSToolkit : MonoBehaviour {
 	/// <summary>
 	/// Every member returns at once or gives null, and no callback is ever invoked.
 	/// </summary>
@@ -24,8 +24,8 @@ public class Gstoolkit : MonoBehaviour {
 	public delegate void Callback( OperationResult operationResult );
 
 	public class OperationResult {
-		private Gstoolkit.Error error;
-		private Gstoolkit.GameState remoteGameState;
+		private GSToolkit.Error error;
+		private GSToolkit.GameState remoteGameState;
 	}
 
 	public enum Error {

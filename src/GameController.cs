@@ -1,12 +1,10 @@
+using ElriNex;
+
 public abstract class GameController : UnityEngine.MonoBehaviour
 {
 	public float incentiveEquipmentOfferProbability = 0.2f;
 
-	private ElriNex.AntiXiitFloat _sessionTotalScore;
-
-	protected GameController ()
-	{
-	}
+	private AntiXiitFloat _sessionTotalScore;
 
 	public abstract void StartGame ();
 
@@ -57,36 +55,36 @@ public abstract class GameController : UnityEngine.MonoBehaviour
 			}
 			try
 			{
-				return _sessionTotalScore.ReadValue (null);
+				return _sessionTotalScore.ReadValue ();
 			}
-			catch (ElriNex.XiitException ex)
+			catch (XiitException ex)
 			{
 				Dir.acco.AddXiit ("JavelinRules's session total score modified: " + ex.Message + ".");
-				_sessionTotalScore = (ElriNex.AntiXiitFloat)0f;
+				_sessionTotalScore = 0f;
 				return 0;
 			}
 		}
 		protected set
 		{
-			_sessionTotalScore = (ElriNex.AntiXiitFloat)value;
+			_sessionTotalScore = value;
 		}
 	}
 
 	protected JavelinEquipment IncentiveOffer {
 		get {
-			float lastSSBits = Dir.acco.GetSuperSkillBonus(Dir.gm.Now, Dir.gm.Now, true);
+			float superSkillBonus = Dir.acco.GetSuperSkillBonus(Dir.gm.Now, Dir.gm.Now, true);
 			// Two triggers: a first flip once the bonus reaches 50 while no flip is recorded yet,
 			// or a rise of 30 since the last flip. Only runs when server time is known.
-			if (Dir.gm.ServerTime.HasValue && ((Dir.acco.LastIncentiveFlipSSB == 0.0f && lastSSBits >= 50) || (Dir.acco.LastIncentiveFlipSSB != 0.0f && lastSSBits - Dir.acco.LastIncentiveFlipSSB >= 30))) {
+			if (Dir.gm.ServerTime.HasValue && ((Dir.acco.LastIncentiveFlipSSB == 0.0f && superSkillBonus >= 50) || (Dir.acco.LastIncentiveFlipSSB != 0.0f && superSkillBonus - Dir.acco.LastIncentiveFlipSSB >= 30))) {
 				// Recorded before the random roll, so a failed roll still consumes this milestone.
-				Dir.acco.LastIncentiveFlipSSB = lastSSBits;
+				Dir.acco.LastIncentiveFlipSSB = superSkillBonus;
 				// The offer is forced when more than 600 seconds of real time have passed since
 				// the last one, whatever the probability.
 				if (UnityEngine.Random.Range(0f, 1f) < this.incentiveEquipmentOfferProbability || (UnityEngine.Time.realtimeSinceStartup - Dir.acco.LastIncentiveOfferTime) > 600.0f) {
 					Dir.acco.LastIncentiveOfferTime = UnityEngine.Time.realtimeSinceStartup;
 					var availableEquipment = Dir.gm.AvailableIncentiveEquipment;
 					if (availableEquipment.Count > 0) {
-						return ElriNex.ICollectionExtensions.RandomSelect<JavelinEquipment>(availableEquipment);
+						return availableEquipment.RandomSelect();
 					}
 				}
 			}

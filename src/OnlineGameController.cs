@@ -810,7 +810,7 @@ public class OnlineGameController : GameController
             playerCount = ncs.players.Count;
         }
 
-        GameAnalyticsSDK.GameAnalytics.NewDesignEvent("OnlineGame:Start:" + CurrentState, (float)playerCount);
+        GameAnalyticsSDK.GameAnalytics.NewDesignEvent("OnlineGame:Start:" + CurrentState, playerCount);
 
         StartCoroutine(NetworkCompetitionHandlerRoutine(ncs));
     }

@@ -1,10 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using System.Diagnostics;
-using Debug = UnityEngine.Debug;
-using SLog = ElriNex.SLog;
-using WindowController = ElriNex.WindowController;
+using ElriNex;
 
 public class OnlineStartMenuController : MenuController
 {
@@ -32,13 +29,11 @@ public class OnlineStartMenuController : MenuController
     private void OnPlayerCoinsCountTargetChanged(int oldTarget, int newTarget) {
         // Only increases are shown; e.g. a target moving from 150 to 200 shows "+50".
         if (this.gameObject.activeInHierarchy && oldTarget < newTarget) {
-            string sign = "+";
-            string amount = sign + (newTarget - oldTarget).ToString();
             this.earningsText.gameObject.SetActive(true);
-            this.earningsText.text = amount;
+            this.earningsText.text = "+" + (newTarget - oldTarget);
             // Restarts the animation from its first frame so repeated gains replay it.
             this.earningsText.GetComponent<Animator>().Play("OnlineEarningsTextAnimation", 0, 0);
-            Dir.gm.PlayAudioEffect(ElriNex.ICollectionExtensions.RandomSelect(cashierClinks));
+            Dir.gm.PlayAudioEffect(cashierClinks.RandomSelect());
         }
     }
 

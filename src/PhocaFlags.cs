@@ -19,8 +19,6 @@ public class PhocaFlags : MonoBehaviour
 			return countryFlagSprites[countryCode];
 		}
 		
-		Texture2D countryFlag = null;
-		
 		TextAsset textureFile = Resources.Load(countryCode) as TextAsset;
 		
 		// Missing resources aren't cached, so an unknown code is looked up again on every call.
@@ -28,13 +26,13 @@ public class PhocaFlags : MonoBehaviour
 			return null;
 		}
 		
-		countryFlag = new Texture2D(64, 44, TextureFormat.RGB24, false);
+		Texture2D countryFlag = new Texture2D(64, 44, TextureFormat.RGB24, false);
 		
 		countryFlag.name = "CountryFlag-" + countryCode;
 
 		countryFlag.LoadImage(textureFile.bytes);		
 		
-		Sprite countryFlagSprite = Sprite.Create(countryFlag, new Rect(0.0f, 0.0f, (float)64, (float)44), new Vector2(0.5f, 0.5f), 250);
+		Sprite countryFlagSprite = Sprite.Create(countryFlag, new Rect(0.0f, 0.0f, 64f, 44f), new Vector2(0.5f, 0.5f), 250);
 		
 		countryFlagSprite.name = countryFlag.name;
 		

@@ -63,9 +63,8 @@ public class StartMenuController : MenuController {
   void OnPlayerCoinsCountTargetChanged(int prevValue, int newValue) {
     // Only gains are announced, only while visible and after at least one throw.
     if (gameObject.activeInHierarchy && newValue > prevValue && Dir.gm.Throws > 0) {
-      string titter = "+" + (newValue - prevValue);
       earningsText.gameObject.SetActive(true);
-      earningsText.text = titter;
+      earningsText.text = "+" + (newValue - prevValue);
       earningsText.GetComponent<Animator>().Play("EarningsTextAnimation", 0, 0);
       gameObject.GetComponent<AudioSource>().PlayOneShot(cashierClinks.RandomSelect());
     }
@@ -113,7 +112,7 @@ public class StartMenuController : MenuController {
       float totalScoreNotNull = totalScore.Value;
       int weeklyRank = Dir.hsm.GetWeeklyRank(Dir.gm.Now.GetDayOfWeek());
       if (totalCounter.ShownValue != totalScoreNotNull) {
-        totalCounter.Init(totalCounter.ShownValue, (float)totalScoreNotNull);
+        totalCounter.Init(totalCounter.ShownValue, totalScoreNotNull);
         lastShownTotalScore = totalScoreNotNull;
       }
       // weeklyRank is zero-based: 0 is the best, 1 shows as 2.

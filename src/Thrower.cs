@@ -559,23 +559,19 @@ public class Thrower : MonoBehaviour2D
 			float runSpeed = runToThrowSpeedFactor * currentRunSpeed + staticThrowSpeed;
 			
 			float superSkillFactor = 0f;
-			float butVariable;
-			float butFinalFactor;
 			try
 			{
-			    butVariable = SuperSkill.ReadValue();
+			    float superSkill = SuperSkill.ReadValue();
 			    // The curve grows very slowly, so 10000 gives about 0.199. The two steps below
 			    // halve the part above 0.2 and then cut the part above 0.3 to a third. A raw value
 			    // of 0.5 ends up as 0.3 + 0.05/3, about 0.317.
-			    butFinalFactor = 0.005f * Mathf.Pow(butVariable, 0.4f);
+			    superSkillFactor = 0.005f * Mathf.Pow(superSkill, 0.4f);
 			    
-			    if (butFinalFactor > 0.2f)
-			        butFinalFactor = 0.2f + (butFinalFactor - 0.2f) / 2f;
+			    if (superSkillFactor > 0.2f)
+			        superSkillFactor = 0.2f + (superSkillFactor - 0.2f) / 2f;
 			    
-			    if (butFinalFactor > 0.3f)
-			        butFinalFactor = 0.3f + (butFinalFactor - 0.3f) / 3f;
-			    
-			    superSkillFactor = butFinalFactor;
+			    if (superSkillFactor > 0.3f)
+			        superSkillFactor = 0.3f + (superSkillFactor - 0.3f) / 3f;
 			}
 			catch (XiitException)
 			{
@@ -653,7 +649,7 @@ public class Thrower : MonoBehaviour2D
 			// A replay uses the recorded angle and speed, so every factor and the luck roll above
 			// have no effect on its velocity.
 			if (simulatedThrow != null)
-				v = Quaternion.Euler(0,0, simulatedThrow.jAngle) * Vector2.right * (float)simulatedThrow.jSpeed;
+				v = Quaternion.Euler(0,0, simulatedThrow.jAngle) * Vector2.right * simulatedThrow.jSpeed;
 			
 			// Record Throw
 			ThrowRecord currentThrowRecord = Dir.gm.CurrentThrowRecord;
@@ -664,7 +660,7 @@ public class Thrower : MonoBehaviour2D
 			currentThrowRecord.weighedAvgRunSpeed = weighedAvgRunSpeed;
 
 			ThrowJavelin(v, throwAimError);
-			GameAnalytics.NewDesignEvent("Throw:Start", (double) v.magnitude);
+			GameAnalytics.NewDesignEvent("Throw:Start", v.magnitude);
 		}
 		else
 		{
