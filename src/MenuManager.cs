@@ -364,33 +364,33 @@ public class MenuManager : Singleton<MenuManager> {
 
 	public void ShowPurchasedMenu(JavelinEquipment wantedEquipment, bool goingOnline) {
 		ShowMenu(purchasedMenuPrefab, ref purchasedMenu);
-		var buyMenuC = purchasedMenu as PurchasedMenuController;
-		buyMenuC.WantedEquipment = wantedEquipment;
-		buyMenuC.GoingOnline = goingOnline;
+		var purchasedMenuC = purchasedMenu as PurchasedMenuController;
+		purchasedMenuC.WantedEquipment = wantedEquipment;
+		purchasedMenuC.GoingOnline = goingOnline;
 	}
 
 	public void ShowPurchasedMenu(Thrower wantedThrower) {
 		ShowMenu(purchasedMenuPrefab, ref purchasedMenu);
-		var buyMenuC = purchasedMenu as PurchasedMenuController;
-		buyMenuC.WantedThrower = wantedThrower;
+		var purchasedMenuC = purchasedMenu as PurchasedMenuController;
+		purchasedMenuC.WantedThrower = wantedThrower;
 	}
 
 	public void ShowPurchasedMenu(OurWebScore wantedCompetition) {
 		ShowMenu(purchasedMenuPrefab, ref purchasedMenu);
-		var buyMenuC = purchasedMenu as PurchasedMenuController;
-		buyMenuC.WantedCompetition = wantedCompetition;
+		var purchasedMenuC = purchasedMenu as PurchasedMenuController;
+		purchasedMenuC.WantedCompetition = wantedCompetition;
 	}
 
 	public void ShowPurchasedMenu(OnlineGameWebObject onlineFriendGame) {
 		ShowMenu(purchasedMenuPrefab, ref purchasedMenu);
-		var buyMenuC = purchasedMenu as PurchasedMenuController;
-		buyMenuC.OnlineFriendGame = onlineFriendGame;
+		var purchasedMenuC = purchasedMenu as PurchasedMenuController;
+		purchasedMenuC.OnlineFriendGame = onlineFriendGame;
 	}
 
 	public void ShowPurchasedMenuOG(int onlineBuyInCoins) {
 		ShowMenu(purchasedMenuPrefab, ref purchasedMenu);
-		var buyMenuC = purchasedMenu as PurchasedMenuController;
-		buyMenuC.OnlineBuyInCoins = onlineBuyInCoins;
+		var purchasedMenuC = purchasedMenu as PurchasedMenuController;
+		purchasedMenuC.OnlineBuyInCoins = onlineBuyInCoins;
 	}
 
 	public void ShowPurchasedMenuFG(int friendGameCoins) {
@@ -551,7 +551,6 @@ public class MenuManager : Singleton<MenuManager> {
 	public void ShowSuperSkillInfoMenu(JavelinEquipment equipment) {
 		SuperSkillInfoMenuController.Equipment = equipment;
 		ShowMenu(superSkillInfoMenuPrefab, ref superSkillInfoMenu);
-		var ssC = superSkillInfoMenu as SuperSkillInfoMenuController;
 	}
 		
 	/// <summary>

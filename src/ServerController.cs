@@ -34,7 +34,7 @@ public class ServerController : Singleton<ServerController> {
 	private int minMatchSize = 3;        //  Don't make matches with less players than minMatchSize, even with minPoolSize
 	private int maxMatchSize = 7;        //  Make matches with up to x players
 	private int okWaitTime = 20;         //  Max count of "waiting times" during which the goodPoolSize is considered
-	private int longWaitTime = 40;       //  Max count of "waiting times" during which the goodPoolSize is considered
+	private int longWaitTime = 40;       //  Count of "waiting times" after which minPoolSize is enough
 	
 	//	player management info/state
 	//	maps player public ids to JNP objects
@@ -75,9 +75,8 @@ public class ServerController : Singleton<ServerController> {
 
 	private void ReadIntParam(string paramName, ref int target) {
 		string inp = Dir.gm.ReadStartupParamValue(paramName);
-		int val = 0;
-		bool parsed = Int32.TryParse(inp, out val);
-		if (!parsed) {
+		int val;
+		if (!Int32.TryParse(inp, out val)) {
 			SLog.e("ServerController::ReadIntParam - could not parse int from parameter '" + paramName + "' value '" + inp + "'. Quitting application.");
 			Dir.gm.QuitApplication();
 		}
@@ -408,12 +407,12 @@ public class ServerController : Singleton<ServerController> {
 
 		JavelinNetworkPlayer player = connToPlayer[connectionId];
 		NetworkCompetitionState comp = player.srvCompetition;
-		string fObjId = player.srvWaitingFriendGame;
+		string friendRoomId = player.srvWaitingFriendGame;
 		pidToPlayer.Remove(player.info.publicId);
 		connToPlayer.Remove(connectionId);
 		RemovePlayerFromWaitingLists(player.info.publicId);
 		
-		if (fObjId == null && comp == null) {
+		if (friendRoomId == null && comp == null) {
 			// player not in any match
 			return;
 		}
@@ -435,13 +434,13 @@ public class ServerController : Singleton<ServerController> {
 				AllocateSimulatingPlayer(comp);
 			}
 		}
-		if (!String.IsNullOrEmpty(fObjId)) {
-			if (!friendRooms.ContainsKey(fObjId)) {
+		if (!String.IsNullOrEmpty(friendRoomId)) {
+			if (!friendRooms.ContainsKey(friendRoomId)) {
 				SLog.e("ServerController::RemovePlayerForConnection - player " + player + " is supposedly in waiting room of "
-					+ fObjId + ", but no such room exists.");
+					+ friendRoomId + ", but no such room exists.");
 			} else {
-				NetworkRoom fObj = friendRooms[fObjId];
-				fObj.consoleMessages.Add(consoleMsgDropped);
+				NetworkRoom friendRoom = friendRooms[friendRoomId];
+				friendRoom.consoleMessages.Add(consoleMsgDropped);
 			}
 		}
 	}
@@ -463,9 +462,7 @@ public class ServerController : Singleton<ServerController> {
 			}
 		}
 		foreach (KeyValuePair<int, List<string>> kvp in groupGamePlayers) {
-			int buyIn = kvp.Key;
-			List<string> buyInPlayers = kvp.Value;
-			buyInPlayers.Remove(playerId);
+			kvp.Value.Remove(playerId);
 		}
 	}
 	
@@ -734,7 +731,6 @@ public class ServerController : Singleton<ServerController> {
 				//	The player takes more than the max wait time to do the calculation on the javelin throw result (slow computer?)
 				//	we take away the result
 				//	This mostly supposed to take care of grader -17 results, because the player does no longer contribute
-				float turnWaitTimes = Time.realtimeSinceStartup - comp.throwStartTime;
 				if (comp.turnState.throwPhase == ThrowPhase.Thrown) {
 					JavelinController javelin = comp.srvJavelins[startTurnNumber % comp.players.Count];
 					JavelinLevel level = Dir.gm.GetLevel(comp.levelId);
@@ -747,7 +743,7 @@ public class ServerController : Singleton<ServerController> {
 							javelin.tip.localPosition.x,
 							0
 						);
-						float stepSecs = ((float)ttsteps)/1000f;
+						float stepSecs = ttsteps/1000f;
 						Vector2 immatureJPos = JavelinController.CalculatePosition(
 							state.javelinPosition, state.velocity, state.aimError, javelin.edf, javelin.ecf, stepSecs
 						);

@@ -152,7 +152,6 @@ public class TMProTestSceneController : MonoBehaviour
             yield return true;
         }
 
-        float throwTime = 0;
         while (Time.time - fadeInStartTime < zenTime)
         {
             yield return new WaitForSeconds( 0.1f);
