@@ -21,13 +21,12 @@ public class GameInfoMenuController : MenuController
 
     public void Continue()
     {
-        MenuManager menuManager = ElriNex.Singleton<MenuManager>.Instance;
-        menuManager.ShowSettingsMenu();
+        MenuManager.Instance.ShowSettingsMenu();
     }
 
     public void MoreGames()
     {
-        ElriNex.Singleton<GameManager>.Instance.OpenSelsarenGames();
+        GameManager.Instance.OpenSelsarenGames();
     }
 
     void Update()

@@ -63,7 +63,7 @@ public class NetworkRoom : NetworkBehaviour {
 		set {
 			// Only the server holds a ServerController, so clients cannot change the config here;
 			// they receive it only through serializedConfig.
-			if (!ElriNex.Singleton<ServerController>.Exists) {
+			if (!ServerController.Exists) {
 				SLog.e("NetworkRoom::Config_Set - configuration may be directly modified only in the server and client detected! NO-OP.");
 				return;
 			}

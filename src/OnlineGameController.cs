@@ -384,9 +384,7 @@ public class OnlineGameController : GameController
 
     public IEnumerator ManageThrowRoutine( int turnNumber )
     {
-        float turnStartTime = Time.realtimeSinceStartup;
         bool resultSent = false;
-        float lastLogTime = 0.0f;
 
         while(turnNumber == TurnNumber && CurrentState == OnlineGameState.Playing)
         {
@@ -400,9 +398,6 @@ public class OnlineGameController : GameController
                 Dir.ncs.ApplyPlaythingStates( );
             }
             else if(simulatingPlayer == Dir.acco.PublicId && Dir.ncs.turnState.turnNum == TurnNumber) {
-                if(Time.realtimeSinceStartup - lastLogTime > 1.0f) {
-                    lastLogTime = Time.realtimeSinceStartup;
-                }
                 Dir.ncs.SendPlaythingStates( );
 
                 if(Dir.rules.Phase == ThrowPhase.Landed && resultSent == false && Time.realtimeSinceStartup - Dir.rules.PhaseSetRealTime > 1.0f) {
@@ -479,7 +474,7 @@ public class OnlineGameController : GameController
         if( ThrowsLeft > 0 && list.Count >= 2 ) {
             float? bestScore = list.GetScore(0);
             if(bestScore == score) {
-                if(((Component)Dir.hud.chatInputField).gameObject.activeInHierarchy == false) {
+                if(Dir.hud.chatInputField.gameObject.activeInHierarchy == false) {
                     if(NextPlayer != Dir.acco) {
                         if(Dir.mm.IsMenuEnabled(Dir.mm.reportAbuseMenu) == false) {
                             Dir.mm.ShowOnlineStandingsMenu(); // Show result menu before the rest of the flow

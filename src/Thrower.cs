@@ -101,7 +101,6 @@ public class Thrower : MonoBehaviour2D
 	public AntiXiitInt StrengthLevel;
 	public AntiXiitInt SpeedLevel;
 	
-	private float lastRunSpeedLogTime;
 
 	private bool rageThrow;
 	private bool zenThrow;
@@ -497,11 +496,6 @@ public class Thrower : MonoBehaviour2D
 		else
 		{
 			Dir.javelin.transform.localPosition = Vector3.zero;
-		}
-
-		if (Time.time - lastRunSpeedLogTime > 0.1f)
-		{
-			lastRunSpeedLogTime = Time.time;
 		}
 
 		AnimatorStateInfo stateInfo = runAnimator.GetCurrentAnimatorStateInfo(0);
