@@ -352,7 +352,7 @@ public class ServerController : Singleton<ServerController> {
 	/// <param name="player">The new organizer of a game.</param>
 	/// <param name="buyIn">The buy in for this game.</param>
 	public void CreateFriendRoom(JavelinNetworkPlayer player, int buyIn) {
-		NetworkRoom room = (NetworkRoom)Instantiate(roomPrefab, Vector3.zero, Quaternion.identity);
+		NetworkRoom room = Instantiate(roomPrefab, Vector3.zero, Quaternion.identity);
 		room.srvRoomId = player.info.publicId;
 		room.Config = new Dictionary<string, object>{{ "buyIn", buyIn }};
 		friendRooms[player.info.publicId] = room;
@@ -510,7 +510,7 @@ public class ServerController : Singleton<ServerController> {
 	/// <param name="players">A list of player public IDs</param>
 	/// <param name="levelId">The ID of the level the competition takes place at.</param>
 	public void StartGame(IList<string> players, string levelId, int buyIn) {
-		NetworkCompetitionState comp = (NetworkCompetitionState)Instantiate(competitionPrefab, Vector3.zero, Quaternion.identity);
+		NetworkCompetitionState comp = Instantiate(competitionPrefab, Vector3.zero, Quaternion.identity);
 		comp.srvCompetitionId = DateTime.Now.ToString("yyyyMMddHHmmss") + "-" + Strings.RandomAlphaNum(5);
 		comp.NetworklevelId = levelId;
 		comp.srvBuyIn = buyIn;

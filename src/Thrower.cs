@@ -247,7 +247,7 @@ public class Thrower : MonoBehaviour2D
 			Destroy(Dir.javelin.gameObject);
 		}
 
-		Dir.javelin = (JavelinController)Instantiate(javelinPrefab);
+		Dir.javelin = Instantiate(javelinPrefab);
 		Dir.javelin.transform.parent = javelinAttachPointRunning.transform;
 		Dir.javelin.transform.localPosition = Vector3.zero;
 		Dir.javelin.transform.localRotation = Quaternion.identity;
@@ -418,15 +418,11 @@ public class Thrower : MonoBehaviour2D
 
 	public float JavelinStartAngle(float elapsedTime)
 	{
-		float nPos;
-		
 		// Triangle wave with a 2 s period between 80 and 10 degrees: 80 at 0 s, 10 at 1 s, 80
 		// again at 2 s.
-		var mod5 = 0.5f*elapsedTime % 1f;
-		nPos = 2f * Mathf.Abs(mod5 - 0.5f);
-		float angularJPos = 10 + 70 * nPos;
-		
-		return angularJPos;
+		float phase = 0.5f*elapsedTime % 1f;
+		float nPos = 2f * Mathf.Abs(phase - 0.5f);
+		return 10 + 70 * nPos;
 	}
 	
 	void UpdateStarting()
