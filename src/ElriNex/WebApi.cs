@@ -56,8 +56,7 @@ namespace ElriNex {
         }
         DateTime t1 = _lastHeardServerTime.Value;
         DateTime t2 = _lastHeardServerTimeUpdate.Value;
-        double d = (t2 - t1).TotalSeconds;
-        return d;
+        return (t2 - t1).TotalSeconds;
       }
     }
     /// <summary>
