@@ -162,8 +162,7 @@ public class GrandStandController : MonoBehaviour2D {
 	}
 
 	int RandomizeAmountOfSpectators() {
-		int rand = UnityEngine.Random.Range(minSpectators, maxSpectators);
-		return rand;
+		return UnityEngine.Random.Range(minSpectators, maxSpectators);
 	}
 
 	void UpdateSpectators() {

@@ -152,8 +152,7 @@ public partial class NetworkCompetitionState : NetworkBehaviour {
 		consoleMessages.Callback = OnConsoleMessagesChanged;
 
 
-		if (ServerController.Exists) {
-		} else {
+		if (!ServerController.Exists) {
 			// Apply initial states if we got them before we were started
 			if(turnState.throwPhase != ThrowPhase.Undefined) {
 				OnTurnStateChanged(turnState);

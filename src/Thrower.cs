@@ -739,10 +739,6 @@ public class Thrower : MonoBehaviour2D
 					// The int overload excludes its upper bound, so this yields only Right or
 					// Left.
 					Foot foot = (Foot)UnityEngine.Random.Range(1, 3);
-					if (simulatedThrow.tapTimes.Length > 0)
-					{
-					}
-					
 					SimulateStep(foot);
 				}
 			}
