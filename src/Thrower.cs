@@ -902,9 +902,9 @@ public class Thrower : MonoBehaviour2D
 					// Same shape as strength, with 0.02 per level up to 11 and 0.01 after, so
 					// level 20 gives 0.29. A null or tampered level gives no bonus here instead of
 					// throwing.
-					var spl_ = SpeedLevel.ReadUnsafe() - 1;
-					speedLevelFactor = 0.02f * Mathf.Min(spl_, 10);
-					speedLevelFactor += 0.01f * Mathf.Max(0, spl_ - 10);
+					int levelsAboveFirst = SpeedLevel.ReadUnsafe() - 1;
+					speedLevelFactor = 0.02f * Mathf.Min(levelsAboveFirst, 10);
+					speedLevelFactor += 0.01f * Mathf.Max(0, levelsAboveFirst - 10);
 				}
 				
 				// Force shrinks as speed grows: at 4 m/s it is divided by 3.

@@ -19,7 +19,7 @@ public struct TurnState {
 	}
 
 	public override string ToString() {
-		return "[ThrowState N=" + turnNum + ", T=" + elapsedTime + ", P=" + throwPhase + ", SP=" + simulatingPlayer
+		return "[TurnState N=" + turnNum + ", T=" + elapsedTime + ", P=" + throwPhase + ", SP=" + simulatingPlayer
 			+ ", throwType=" + throwType + "]";
 	}
 }
