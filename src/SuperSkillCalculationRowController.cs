@@ -2,7 +2,6 @@ using UnityEngine;
 using TMPro;
 using System;
 using GameAnalyticsSDK;
-using System.Runtime.Remoting.Metadata.W3cXsd2001;
 using ElriNex;
 
 
