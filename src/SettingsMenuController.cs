@@ -65,8 +65,7 @@ public class SettingsMenuController : MenuController {
   }
 
   void Update() {
-    bool exit = Input.GetKeyDown(KeyCode.Escape);
-    if (exit) {
+    if (Input.GetKeyDown(KeyCode.Escape)) {
       ExitGame();
     }
   }

@@ -32,8 +32,7 @@ public class ShopRootMenuController : MenuController {
     if (currentOperation == ElriNex.WindowController.WindowOperation.deactivating) {
       return;
     }
-    bool press = Input.GetKeyDown(KeyCode.Escape);
-    if (press) {
+    if (Input.GetKeyDown(KeyCode.Escape)) {
       Cancel();
     }
   }

@@ -76,8 +76,7 @@ public class StartMenuController : MenuController {
     if (currentOperation != ElriNex.WindowController.WindowOperation.none) {
       return;
     }
-    bool exit = Input.GetKeyDown(KeyCode.Escape);
-    if (exit) {
+    if (Input.GetKeyDown(KeyCode.Escape)) {
       Settings();
     } else if (Dir.gm.ObsoleteClient && ! Dir.gm.ObsoleteClientNotified) {
       Dir.mm.ShowUpdateGameMenu();

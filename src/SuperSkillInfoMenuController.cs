@@ -93,8 +93,7 @@ public class SuperSkillInfoMenuController : MenuController {
   }
 
   void Update() {
-    bool exit = Input.GetKeyDown(KeyCode.Escape);
-    if (exit) {
+    if (Input.GetKeyDown(KeyCode.Escape)) {
       Continue();
     }
     // Summing the shown totals each frame makes the bottom figure follow the counters while they
